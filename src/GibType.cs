@@ -1,0 +1,10 @@
+namespace Zombiez
+{
+    /// <summary>
+    /// Shape kinds for gib pieces.
+    /// </summary>
+    enum GibType
+    {
+        Rect
+    }
+}
