@@ -173,6 +173,13 @@ namespace Zombiez
         }
 
         Glow glow;
+        static readonly Microsoft.Xna.Framework.Graphics.BlendState glowBlend = new Microsoft.Xna.Framework.Graphics.BlendState
+        {
+            ColorSourceBlend = Microsoft.Xna.Framework.Graphics.Blend.SourceAlpha,
+            AlphaSourceBlend = Microsoft.Xna.Framework.Graphics.Blend.SourceAlpha,
+            ColorDestinationBlend = Microsoft.Xna.Framework.Graphics.Blend.One,
+            AlphaDestinationBlend = Microsoft.Xna.Framework.Graphics.Blend.One
+        };
 
         /// <summary>
         /// Resets the field for a new game; must run before Update or Draw.
@@ -520,9 +527,9 @@ namespace Zombiez
             Microsoft.Xna.Framework.Graphics.Texture2D entityTex, Microsoft.Xna.Framework.Graphics.Texture2D shadowTex,
             Microsoft.Xna.Framework.Graphics.Texture2D glowTex, Microsoft.Xna.Framework.Graphics.Texture2D noiseTex)
         {
-            Microsoft.Xna.Framework.Graphics.DepthStencilBuffer prevBuf = device.DepthStencilBuffer;
+            Microsoft.Xna.Framework.Graphics.DepthStencilState prevBuf = device.DepthStencilState;
             // Ground and shadows draw without depth testing; the buffer is restored after them.
-            device.DepthStencilBuffer = null;
+            device.DepthStencilState = ZGraphics.noDepthBuffer;
 
             Vector3 diff = groundGraphics.worldMax - groundGraphics.worldMin;
             Vector2 worldCorner = new Vector2(groundGraphics.worldMin.X, groundGraphics.worldMin.Y);
@@ -560,7 +567,7 @@ namespace Zombiez
             shadowGraphics.Draw(device, simpleFx, shadowTex);
             shadowGraphics.Reset();
 
-            device.DepthStencilBuffer = prevBuf;
+            device.DepthStencilState = prevBuf;
 
 
             // Draw boundaries
@@ -574,13 +581,11 @@ namespace Zombiez
             worldGraphics.Draw(device, entityFx, entityTex);
             worldGraphics.Reset();
 
-            device.DepthStencilBuffer = null;
+            device.DepthStencilState = ZGraphics.noDepthBuffer;
 
-            Microsoft.Xna.Framework.Graphics.Blend tempSource = device.RenderState.SourceBlend;
-            Microsoft.Xna.Framework.Graphics.Blend tempDest = device.RenderState.DestinationBlend;
+            Microsoft.Xna.Framework.Graphics.BlendState tempBlend = device.BlendState;
             // Additive blending so the glow brightens what lies under it.
-            device.RenderState.SourceBlend = Microsoft.Xna.Framework.Graphics.Blend.SourceAlpha;
-            device.RenderState.DestinationBlend = Microsoft.Xna.Framework.Graphics.Blend.One;
+            device.BlendState = glowBlend;
 
             // Draw the glowing Ender
             glow.Draw(glowGraphics);
@@ -588,8 +593,7 @@ namespace Zombiez
             glowGraphics.Reset();
 
             // The blend state is restored so later passes are not drawn additively.
-            device.RenderState.SourceBlend = tempSource;
-            device.RenderState.DestinationBlend = tempDest;
+            device.BlendState = tempBlend;
 
 
             if (doMist)
@@ -609,7 +613,7 @@ namespace Zombiez
             lightGraphics.Reset();
 
             // Restores the depth buffer taken away before the glow and light passes.
-            device.DepthStencilBuffer = prevBuf;
+            device.DepthStencilState = prevBuf;
         }
     }
 }

@@ -6,18 +6,18 @@ namespace Zombiez {
 	class Canvas {
 		public ZGraphics zGraphics;
 
-		public Texture2D Texture { get { return rts[cur].GetTexture(); } }
+		public Texture2D Texture { get { return rts[cur]; } }
 
 		public Canvas(GraphicsDevice device, Effect blurFx, int maxVerts, int maxIdx, Vector3 worldMin, Vector3 worldMax, Vector3 screenMin, Vector3 screenMax) {
 			rts = new RenderTarget2D[] {
-				new RenderTarget2D(device, device.Viewport.Width / 2, device.Viewport.Height / 2, 1, SurfaceFormat.Color, RenderTargetUsage.DiscardContents),
-				new RenderTarget2D(device, device.Viewport.Width / 2, device.Viewport.Height / 2, 1, SurfaceFormat.Color, RenderTargetUsage.DiscardContents),
+				new RenderTarget2D(device, device.Viewport.Width / 2, device.Viewport.Height / 2, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.DiscardContents),
+				new RenderTarget2D(device, device.Viewport.Width / 2, device.Viewport.Height / 2, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.DiscardContents),
 			};
 			cur = 0;
 
-			var renderRt = device.GetRenderTarget(0) as RenderTarget2D;
-			device.SetRenderTarget(0, rts[0]);
-			device.SetRenderTarget(0, renderRt);
+			var renderRt = device.GetRenderTargets();
+			device.SetRenderTarget(rts[0]);
+			device.SetRenderTargets(renderRt);
 			this.blurFx = blurFx;
 
 			blurGraphics = new ZGraphics(device, 4, 6);
@@ -36,13 +36,13 @@ namespace Zombiez {
 			int work = cur ^ 1;
 
 			// set the unused render target and blur the last frame
-			var targetRt = device.GetRenderTarget(0);
-			device.SetRenderTarget(0, rts[work]);
-			var prevDs = device.DepthStencilBuffer;
-			device.DepthStencilBuffer = null;
-			blurFx.Parameters["invTexDims"].SetValue(new Vector2(1.0f / rts[cur].GetTexture().Width, 1.0f / rts[cur].GetTexture().Height));
+			var targetRt = device.GetRenderTargets();
+			device.SetRenderTarget(rts[work]);
+			var prevDs = device.DepthStencilState;
+			device.DepthStencilState = ZGraphics.noDepthBuffer;
+			blurFx.Parameters["invTexDims"].SetValue(new Vector2(1.0f / rts[cur].Width, 1.0f / rts[cur].Height));
 			blurGraphics.AddBox(Vector2.Zero, Vector2.UnitX, -Vector2.UnitY, Vector2.Zero, 0.5f, Color.White);
-			blurGraphics.Draw(device, blurFx, rts[cur].GetTexture());
+			blurGraphics.Draw(device, blurFx, rts[cur]);
 			blurGraphics.Reset();
 
 			// draw the texture we want (the one from this frame)
@@ -50,8 +50,8 @@ namespace Zombiez {
 			zGraphics.Reset();
 
 			// finish this frame
-			device.SetRenderTarget(0, targetRt as RenderTarget2D);
-			device.DepthStencilBuffer = prevDs;
+			device.SetRenderTargets(targetRt);
+			device.DepthStencilState = prevDs;
 			cur = work;
 		}
 

@@ -36,7 +36,7 @@ namespace Zombiez
         {
             if (Empty) return;
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.End();
         }
     }

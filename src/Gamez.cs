@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Zombiez {
     public class Gamez : Microsoft.Xna.Framework.Game {
@@ -22,7 +21,6 @@ namespace Zombiez {
         float Blue = 0.2f;
 
         RenderTarget2D miniRt;
-        DepthStencilBuffer miniDepth;
         ZGraphics upscaleGraphics;
         bool reduceResolution;
         bool levelPause;
@@ -84,8 +82,7 @@ namespace Zombiez {
 
             // The reduced target is a third of the viewport on each axis, e.g. 892x768 gives
             // 297x256, and needs its own depth buffer of matching size.
-            miniRt = new RenderTarget2D(GraphicsDevice, GraphicsDevice.Viewport.Width/3, GraphicsDevice.Viewport.Height/3, 1, SurfaceFormat.Color, RenderTargetUsage.DiscardContents);
-            miniDepth = new DepthStencilBuffer(GraphicsDevice, GraphicsDevice.Viewport.Width/3, GraphicsDevice.Viewport.Height/3, DepthFormat.Depth24Stencil8);
+            miniRt = new RenderTarget2D(GraphicsDevice, GraphicsDevice.Viewport.Width/3, GraphicsDevice.Viewport.Height/3, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
 
             // The upscale quad maps world 0..1 straight onto clip space -1..1 so a box can cover
             // the whole screen.
@@ -212,7 +209,7 @@ namespace Zombiez {
                     battlefield.Initialize(GraphicsDevice, contentList);
                     zombieQueue.Initialize();
                     runStats.Initialize();
-                    runStats.realBeginTime = (int)gameTime.TotalRealTime.TotalMilliseconds;
+                    runStats.realBeginTime = (int)gameTime.TotalGameTime.TotalMilliseconds;
 
                     levelPause = false;
                 }
@@ -229,12 +226,11 @@ namespace Zombiez {
                     battlefield.groundColor = new Color(0.2f, 0.4f, 0.1f);
 
                     // Reduce internal resolution (TV graining effect)
-                    RenderTarget storedRt = GraphicsDevice.GetRenderTarget(0);
-                    DepthStencilBuffer storedDepth = GraphicsDevice.DepthStencilBuffer;
+                    RenderTargetBinding[] storedRt = GraphicsDevice.GetRenderTargets();
+                    DepthStencilState storedDepth = GraphicsDevice.DepthStencilState;
 
                     if (reduceResolution) {
-                        GraphicsDevice.SetRenderTarget(0, miniRt);
-                        GraphicsDevice.DepthStencilBuffer = miniDepth;
+                        GraphicsDevice.SetRenderTarget(miniRt);
                     }
 
                     battlefield.DestructiveDraw(GraphicsDevice, contentList.shading);
@@ -275,11 +271,10 @@ namespace Zombiez {
                     zombieQueue.Draw(GraphicsDevice, contentList.shading, contentList.drop_shadow);
 
                     if (reduceResolution) {
-                        GraphicsDevice.SetRenderTarget(0, storedRt as RenderTarget2D);
-                        GraphicsDevice.DepthStencilBuffer = storedDepth;
+                        GraphicsDevice.SetRenderTargets(storedRt);
                         // Upscale the small TV to the big TV
                         upscaleGraphics.AddBox(Vector2.UnitY, 0.5f * Vector2.UnitX, -0.5f * Vector2.UnitY, Vector2.One, 0.5f, Color.White);
-                        upscaleGraphics.Draw(GraphicsDevice, contentList.point_resample, miniRt.GetTexture());
+                        upscaleGraphics.Draw(GraphicsDevice, contentList.point_resample, miniRt);
                         upscaleGraphics.Reset();
                     }
 
@@ -304,7 +299,7 @@ namespace Zombiez {
                     }
 
                     // The UI draws without a depth buffer so it always lands on top of the scene.
-                    GraphicsDevice.DepthStencilBuffer = null;
+                    GraphicsDevice.DepthStencilState = ZGraphics.noDepthBuffer;
 
                     if (levelPause && !ui.firstRun) {
                         ui.Update(dt, battlefield.knight, battlefield.soundBank, runStats, input);
@@ -315,7 +310,7 @@ namespace Zombiez {
                         ui.Update(dt, battlefield.knight, battlefield.soundBank, battlefield.zombieList, runStats, input, storedPause);
                         ui.Draw(GraphicsDevice, battlefield.worldGraphics, input);
                     }
-                    GraphicsDevice.DepthStencilBuffer = storedDepth;
+                    GraphicsDevice.DepthStencilState = storedDepth;
                     battlefield.forcePause = menu.paused;
                     // The UI owns the leveling state; the battlefield and the menu follow it so
                     // neither unpauses during a level-up.
@@ -373,7 +368,7 @@ namespace Zombiez {
                         if (gameOverCooldown < 0) {
                             battlefield.soundBank.PlayCue("silence");
                             gameOverCooldown = kGameOverCooldownTime;
-                            runStats.realEndTime = (int)gameTime.TotalRealTime.TotalMilliseconds;
+                            runStats.realEndTime = (int)gameTime.TotalGameTime.TotalMilliseconds;
                             menu.knight = runStats.knightName;
                             menu.time = runStats.time;
                             menu.mode = MenuMode.Score;

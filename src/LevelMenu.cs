@@ -35,7 +35,7 @@ namespace Zombiez
             int width = viewport.Width;
             int height = spriteBatch.GraphicsDevice.Viewport.Height;
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // The oversized rectangle covers any viewport; alpha 64 darkens the scene to about
             // three quarters of its brightness.
             spriteBatch.Draw(white,

@@ -15,7 +15,7 @@ namespace Zombiez
         public float rad;
         public float fadeIn;
         public float life;
-        public Microsoft.Xna.Framework.Graphics.Color color;
+        public Microsoft.Xna.Framework.Color color;
     }
 
     /// <summary>

@@ -9,6 +9,6 @@ namespace Zombiez
     {
         public Vector3 pos;
         public Vector3 vel;
-        public Microsoft.Xna.Framework.Graphics.Color color;
+        public Microsoft.Xna.Framework.Color color;
     };
 }

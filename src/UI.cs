@@ -757,7 +757,7 @@ namespace Zombiez
         {
             // The HUD is drawn in one alpha-blended batch. The cursor is drawn after End with
             // mouseGraphics so it sits on top of everything else.
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             this.knightScreenPos = worldGraphics.WorldToScreen(this.knightPos, device.Viewport.Width, device.Viewport.Height);
             DrawInGameHud(device, worldGraphics, input, true);
@@ -772,8 +772,8 @@ namespace Zombiez
                     Color.White, new Color(25, 25, 25, 0), new Color(25, 25, 25, 0), 1f);
                 // The arrow textures are drawn with TransparentBlack frames; the second arrow is
                 // rotated by 3π/2 to point at the knight.
-                DrawImage(new Rectangle(this.cardMin.X - 150, this.cardMin.Y, (int)(this.portraitDim * 1.5f), (int)(this.portraitDim * 1.5f)), contentList.arrow_icon1, Color.TransparentBlack);
-                DrawImage(new Rectangle(this.cardMin.X - 300, this.cardMin.Y + 450, (int)(this.portraitDim * 1.5f), (int)(this.portraitDim * 1.5f)), contentList.arrow_icon1, Color.TransparentBlack, Color.White, 4.712389f);
+                DrawImage(new Rectangle(this.cardMin.X - 150, this.cardMin.Y, (int)(this.portraitDim * 1.5f), (int)(this.portraitDim * 1.5f)), contentList.arrow_icon1, Color.Transparent);
+                DrawImage(new Rectangle(this.cardMin.X - 300, this.cardMin.Y + 450, (int)(this.portraitDim * 1.5f), (int)(this.portraitDim * 1.5f)), contentList.arrow_icon1, Color.Transparent, Color.White, 4.712389f);
             }
 
             if (this.knightDead)
@@ -805,16 +805,16 @@ namespace Zombiez
         /// </summary>
         public void DrawLevelMenu(GraphicsDevice device, ZGraphics worldGraphics, Input input)
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             DrawInGameHud(device, worldGraphics, input, false);
 
             DrawBar(new Rectangle(this.topRightBox.X, this.topRightBox.Y, this.levelingDim, this.levelingHeight), 1f,
                 new Color(25, 25, 25, 192), new Color(25, 25, 25, 192), Color.Black);
             DrawString(new Rectangle(this.topRightBox.X + 170, this.topRightBox.Y + 30, (int)(this.portraitDim * 4.5), (int)(this.portraitDim / 1.75)), new Vector2(.075f, -.09f),
-                this.name + "'s Virtues", Color.White, new Color(25, 25, 25, 0), Color.TransparentBlack);
+                this.name + "'s Virtues", Color.White, new Color(25, 25, 25, 0), Color.Transparent);
             DrawString(new Rectangle(this.topRightBox.X + 165, this.topRightBox.Y + 100, (int)(this.portraitDim * 4.5), (int)(this.portraitDim / 2.5)), new Vector2(.075f, -.09f),
-                "Skill Dossier", Color.White, new Color(25, 25, 25, 192), Color.TransparentBlack);
+                "Skill Dossier", Color.White, new Color(25, 25, 25, 192), Color.Transparent);
 
             DrawString(new Rectangle(this.topRightBox.X, this.topRightBox.Y, this.topRightBoxWidth, this.portraitDim), new Vector2(.075f, -.09f),
                 this.statPointsLeft.ToString(), Color.White, new Color(25, 25, 25, 225), Color.Black, true);
@@ -910,12 +910,12 @@ namespace Zombiez
             if (this.statPointsLeft > 0 && !this.knightDead)
             {
                 DrawString(new Rectangle((int)this.knightScreenPos.X, (int)this.knightScreenPos.Y, (int)(this.nameWidth / 1.5f), (int)(this.levelUpHeight * .75f)), new Vector2(-4.35f, .5f),
-                    "Press Space Bar To Level Up!", Color.White, new Color(0, 0, 0, 0), Color.TransparentBlack);
+                    "Press Space Bar To Level Up!", Color.White, new Color(0, 0, 0, 0), Color.Transparent);
             }
             else if (this.enderDeployed && this.waveCount < 3)
             {
                 DrawString(new Rectangle((int)this.knightScreenPos.X, (int)this.knightScreenPos.Y, (int)(this.nameWidth / 1.5f), (int)(this.levelUpHeight * .75f)), new Vector2(-4.35f, .5f),
-                    "Kill The Gold Ender Zombie!", Color.Gold, new Color(0, 0, 0, 0), Color.TransparentBlack);
+                    "Kill The Gold Ender Zombie!", Color.Gold, new Color(0, 0, 0, 0), Color.Transparent);
             }
 
             // Boss markers and health bars
@@ -927,7 +927,7 @@ namespace Zombiez
                     {
                         Vector2 zombieScreenPos = worldGraphics.WorldToScreen(this.zombieList[i].body.pos, device.Viewport.Width, device.Viewport.Height);
                         DrawString(new Rectangle((int)zombieScreenPos.X, (int)zombieScreenPos.Y, (int)(this.nameWidth / 1.5f), (int)(this.levelUpHeight * .75f)), new Vector2(-4.35f, .5f),
-                            "Kill Me!", Color.Gold, Color.TransparentBlack, Color.TransparentBlack);
+                            "Kill Me!", Color.Gold, Color.Transparent, Color.Transparent);
 
                         // A boss bar grows with max health, one pixel per 25 health up to
                         // screenWidth/1.5 extra, and barX moves left by the same amount so the
@@ -954,7 +954,7 @@ namespace Zombiez
                         DrawBar(new Rectangle(barX, (int)(this.screenWidth * 2.32f), barWidth, this.nameHeight), this.zombieList[i].Health / this.zombieList[i].MaxHealth,
                             barColor, new Color(.275f, .16f, .16f, .6f * bossAlpha), barFrameColor, true);
                         DrawString(new Rectangle(barX, (int)(this.screenWidth * 2.32f), barWidth, this.nameHeight), new Vector2(.075f, -.09f),
-                            this.zombieList[i].Name, new Color(Color.White, bossAlpha), Color.TransparentBlack, barFrameColor);
+                            this.zombieList[i].Name, new Color(Color.White, bossAlpha), Color.Transparent, barFrameColor);
                     }
                 }
             }
@@ -964,7 +964,7 @@ namespace Zombiez
             DrawImage(new Rectangle(this.portraitMin.X, this.portraitMin.Y, this.portraitDim, this.portraitDim), this.portrait,
                 new Color(Color.Black, portraitAlpha), new Color(Color.White, portraitAlpha));
             DrawString(new Rectangle(this.levelMin.X, this.levelMin.Y, this.levelDim, this.levelDim), new Vector2(.075f, -.15f),
-                Convert.ToString(this.level), new Color(Color.White, portraitAlpha), new Color(0, 0, 0, (byte)(portraitAlpha * 144)), new Color(Color.Black, portraitAlpha));
+                Convert.ToString(this.level), new Color(Color.White, portraitAlpha), new Color((byte)0, (byte)0, (byte)0, (byte)(portraitAlpha * 144)), new Color(Color.Black, portraitAlpha));
 
             // Health and experience
             float red = 0;
@@ -982,7 +982,7 @@ namespace Zombiez
             DrawString(new Rectangle(this.nameMin.X, this.nameMin.Y, this.nameWidth, this.nameHeight), new Vector2(.075f, -.09f),
                 this.name, new Color(1f, 1f, 1f, nameAlpha), new Color(0, 0, 0, 0), new Color(Color.Black, nameAlpha));
             DrawImage(new Rectangle(this.nameMin.X * 3 - 23, this.nameMin.Y + 3, this.portraitDim / 3, this.portraitDim / 3), contentList.heal_icon1,
-                Color.TransparentBlack, new Color(Color.White, nameAlpha));
+                Color.Transparent, new Color(Color.White, nameAlpha));
             DrawString(new Rectangle(this.nameMin.X + 120, this.nameMin.Y, this.nameWidth, this.nameHeight - 2), new Vector2(.075f, -.075f),
                 Convert.ToString((int)this.healthNum), new Color(Color.White, nameAlpha), new Color(0, 0, 0, 0), new Color(0, 0, 0, 0));
             DrawBar(new Rectangle(this.healthMin.X, this.healthMin.Y, this.nameWidth, this.xpHeight), this.xp,
@@ -1014,7 +1014,7 @@ namespace Zombiez
                             {
                                 Vector2 cursor = worldGraphics.WorldToScreen(input.pos, device.Viewport.Width, device.Viewport.Height);
                                 DrawImage(new Rectangle((int)cursor.X + 8, (int)cursor.Y + 8, this.handList[i].Width / 3, this.handList[i].Height / 3), this.handList[i].buttonImage,
-                                    Color.TransparentBlack, new Color(this.handList[i].FrameColor, (byte)125));
+                                    Color.Transparent, new Color(this.handList[i].FrameColor, (byte)125));
                             }
                         }
                         else

@@ -13,7 +13,6 @@ namespace Zombiez
         // vertex and index buffers
         VertexBuffer vertb;
         VertexPositionColorTexture[] verts;
-        VertexDeclaration vdecl;
         IndexBuffer idxb;
         int[] idxs;
 
@@ -25,6 +24,9 @@ namespace Zombiez
         public Vector3 worldMin, worldMax;
 
         static public Texture2D defaultTexture = null;
+        // Stands for XNA 3.1's null depth buffer: while it is set, Draw does no depth test.
+        static public readonly DepthStencilState noDepthBuffer = new DepthStencilState { DepthBufferEnable = false };
+        static readonly RasterizerState scissorNoCull = new RasterizerState { CullMode = CullMode.None, ScissorTestEnable = true };
 
         public ZGraphics(GraphicsDevice device, int maxVerts, int maxIdxs)
         {
@@ -37,10 +39,9 @@ namespace Zombiez
             // Create our vertex buffer and declaration
             vertb = new VertexBuffer(device, typeof(VertexPositionColorTexture), maxVerts, BufferUsage.WriteOnly);
             verts = new VertexPositionColorTexture[maxVerts];
-            vdecl = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
 
             // Create our index buffer
-            idxb = new IndexBuffer(device, typeof(int), maxIdxs, BufferUsage.WriteOnly);
+            idxb = new IndexBuffer(device, IndexElementSize.ThirtyTwoBits, maxIdxs, BufferUsage.WriteOnly);
             idxs = new int[maxIdxs];
 
             // We start with nothing
@@ -189,31 +190,26 @@ namespace Zombiez
             Vector3 range = max - min;
             device.ScissorRectangle = new Rectangle((int)(min.X * device.Viewport.Width), (int)(min.Y * device.Viewport.Height), 
                 (int)(range.X * device.Viewport.Width), (int)(range.Y * device.Viewport.Height));
-            device.RenderState.ScissorTestEnable = true;
-            device.RenderState.DepthBufferEnable = true;
-			device.RenderState.DepthBufferWriteEnable = true;
-            device.RenderState.CullMode = CullMode.None;
-            device.VertexDeclaration = vdecl;
+            device.RasterizerState = scissorNoCull;
+            if (device.DepthStencilState != noDepthBuffer)
+                device.DepthStencilState = DepthStencilState.Default;
             fx.Parameters["screenMin"].SetValue(screenMin);
             fx.Parameters["screenMax"].SetValue(screenMax);
             fx.Parameters["worldMin"].SetValue(worldMin);
             fx.Parameters["worldMax"].SetValue(worldMax);
             // A null texture falls back to the shared default, which must be set before drawing.
             fx.Parameters["tex"].SetValue(tex == null ? defaultTexture : tex);
-            fx.Begin();
             for (int i = 0; i < fx.CurrentTechnique.Passes.Count; ++i)
             {
                 EffectPass pass = fx.CurrentTechnique.Passes[i];
-                pass.Begin();
-                device.Vertices[0].SetSource(vertb, 0, VertexPositionColorTexture.SizeInBytes);
+                pass.Apply();
+                device.SetVertexBuffer(vertb);
                 device.Indices = idxb;
                 device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, vertCount, 0, idxCount / 3);
-                pass.End();
             }
-            fx.End();
             // Scissor is switched off again so other drawing is not clipped; call Reset after
             // drawing to start the next batch.
-            device.RenderState.ScissorTestEnable = false;
+            device.RasterizerState = RasterizerState.CullNone;
         }
 
         // reset for drawing next frame

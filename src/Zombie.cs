@@ -199,7 +199,7 @@ namespace Zombiez
 			body.rad = 7.0f;
 			body.mass = 2.0f;
 			gfx.headColor = ZombieGfx.RandomizeColor(random, Color.SpringGreen, 15);
-			gfx.bodyColor = ZombieGfx.RandomizeColor(random, Color.TransparentBlack, 15);
+			gfx.bodyColor = ZombieGfx.RandomizeColor(random, Color.Transparent, 15);
 			gfx.leftColor = ZombieGfx.RandomizeColor(random, Color.SpringGreen, 15);
 			gfx.rightColor = ZombieGfx.RandomizeColor(random, Color.SpringGreen, 15);
 
@@ -1176,7 +1176,7 @@ namespace Zombiez
 			byte shadowAlpha = (byte)(255.0f / (1.0f + 0.025f * shadowScale));
 
 			zGraphics.AddBox(pos + 0.75f * shadowScale * lightDir, forward, perp,
-				Vector2.Zero, 0.5f, new Color(0, 0, 0, shadowAlpha));
+				Vector2.Zero, 0.5f, new Color((byte)0, (byte)0, (byte)0, shadowAlpha));
 		}
 
 		// --------------------------------------------------------------------
