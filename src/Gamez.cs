@@ -344,6 +344,7 @@ namespace Zombiez {
                             battlefield.worldGraphics.worldMax.Y
                             );
 
+                        battlefield.knight.setLevel(level);
                         battlefield.knight.ExpToLevel = expToLevel;
                         battlefield.knight.TotalExp = exp;
                         battlefield.knight.Strength = strength;
@@ -351,8 +352,7 @@ namespace Zombiez {
                         battlefield.knight.Luck = luck;
                         battlefield.knight.Devotion = devotion;
                         battlefield.knight.StatPointsLeft = points;
-                        // Deaths is carried over plus one; level is read but not restored, so it
-                        // follows from the restored experience if the class derives it.
+                        // Deaths is carried over plus one.
                         battlefield.knight.Deaths = deaths + 1;
                         battlefield.knight.DeathSmite = true;
                         battlefield.knight.CardPower = cardPower;

@@ -166,7 +166,7 @@ namespace Zombiez
             }
 
             submitting = true;
-            Http.PostEncrypted("http://www.scores.example/knight/stats/cmd/Submit.php", builder.ToString(), "YOUR_ENCRYPTION_KEY", s => SubmitCallback(s));
+            Http.PostEncrypted("http://www.scores.example/knight/stats/cmd/Submit.php", builder.ToString(), "KnightScoresSubmitKey024", s => SubmitCallback(s));
         }
     }
 }

@@ -1027,6 +1027,11 @@ namespace Zombiez
             return level;
         }
 
+        public void setLevel(int level)
+        {
+            this.level = level;
+        }
+
         public int TotalExp
         {
             get { return totalExp; }

@@ -103,13 +103,13 @@ namespace Zombiez
         /// </summary>
         public void Update()
         {
-            // Any queued flag plays only the current slot, so several queues in one frame give a
-            // single sound.
+            // Each queued flag plays its own slot, so several queues in one frame give one sound
+            // each.
             for (int i = 0; i < hitQueue.Length; i++)
             {
                 if (hitQueue[i])
                 {
-                    hitList[hitAge].Play();
+                    hitList[i].Play();
                     hitQueue[i] = false;
                 }
             }
@@ -118,7 +118,7 @@ namespace Zombiez
             {
                 if (splatQueue[i])
                 {
-                    splatList[splatAge].Play();
+                    splatList[i].Play();
                     splatQueue[i] = false;
                 }
             }

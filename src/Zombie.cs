@@ -1053,9 +1053,9 @@ namespace Zombiez
             // If currently swinging, only available for certain length of time
 			if (swinging == true && attackWait <= 0) {
 				if (inRange) {
-					// This adds a random 0 to 1 on top of 1.25 × hitPower. Example: with hitPower
-					// 4 the hit does 5 to 6 damage.
-					float damageMod = (float)random.NextDouble() + (1.25f * hitPower - hitPower) + hitPower;
+					// A random share between hitPower and 1.25 × hitPower. Example: with hitPower
+					// 4 the hit does 4 to 5 damage.
+					float damageMod = (float)random.NextDouble() * (1.25f * hitPower - hitPower) + hitPower;
 					k.TakeDamage(damageMod, body.pos, particleBarn, soundBank);
 					swinging = false;
 					return true;
