@@ -189,6 +189,7 @@ namespace Zombiez.Tests
         public void ToMainMenu()
         {
             Invoke(() => { Menu.mode = MenuMode.Main; Set(Menu, "optionsFadeVel", -4.0f); });
+            Frames(2);
             FramesUntil(() => Get<float>(Menu, "optionsFade") <= 0.0f, 60);
         }
 
@@ -200,8 +201,9 @@ namespace Zombiez.Tests
             ToMainMenu();
             Invoke(() => Set(Menu, "mainSelection", Enum.ToObject(Field(typeof(Menu), "mainSelection").FieldType, 0)));
             Press(Keys.Enter);
-            FramesUntil(() => Get<UI>(Game, "ui").firstRun, 10);
-            Press(Keys.Escape);
+            // Any key closes the first run's tutorial once its cooldown is over.
+            FramesUntil(() => Get<UI>(Game, "ui").firstRun && Get<float>(Get<UI>(Game, "ui"), "firstCooldown") <= 0.0f, 100);
+            Press(Keys.LeftControl);
             FramesUntil(() => !Get<UI>(Game, "ui").firstRun, 10);
         }
 
