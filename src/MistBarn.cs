@@ -153,9 +153,12 @@ namespace Zombiez
             for (int m = 0; m < stepCount; ++m)
             {
                 MistMod mod = stepMods[m];
-                for (int y = 0; y < kGridSize; ++y)
+                // Only the cells whose centres can lie within reach of the push are visited.
+                Vector2 reachMin = (mod.pos - worldMin - new Vector2(mod.rad + reach)) / cellSize;
+                Vector2 reachMax = (mod.pos - worldMin + new Vector2(mod.rad + reach)) / cellSize;
+                for (int y = Math.Max(0, (int)reachMin.Y); y < Math.Min(kGridSize, (int)reachMax.Y + 1); ++y)
                 {
-                    for (int x = 0; x < kGridSize; ++x)
+                    for (int x = Math.Max(0, (int)reachMin.X); x < Math.Min(kGridSize, (int)reachMax.X + 1); ++x)
                     {
                         Vector2 centre = worldMin + new Vector2(x + 0.5f, y + 0.5f) * cellSize;
                         Vector2 away = centre - mod.pos;

@@ -122,11 +122,6 @@ namespace Zombiez.Tests
             Frames(1);
         }
 
-        public void Hold(Keys key, bool down)
-        {
-            Invoke(() => { if (down) HeldKeys.Add(key); else HeldKeys.Remove(key); });
-        }
-
         /// <summary>
         /// Moves the pointer to a point of the game window, or presses or releases a button
         /// (1 left, 3 right), through the X server.
