@@ -14,6 +14,7 @@ namespace Zombiez
     {
         const int kGridSize = 24;
         const int kMaxMist = 160;
+        // A frame pushes for every zombie and explosion, plus the knight, his beams and rings.
         const int kMaxMods = Battlefield.kMaxZombies + Battlefield.kMaxExplosions + 64;
         // Drift gained per unit of push, and per unit of repel, in world units per second.
         const float kPushGain = 60.0f;
