@@ -68,7 +68,8 @@ namespace Zombiez
                             sound = reader.ReadContentAsBoolean();
                             break;
                         case "playerName":
-                            playerName = reader.ReadContentAsString();
+                            // From an empty element the reader stepped past it, not into its text.
+                            playerName = reader.Depth > 1 ? reader.ReadContentAsString() : "";
                             break;
                     }
                     // An unknown element with text is skipped here; one without text throws and

@@ -51,5 +51,17 @@ namespace Zombiez.Tests
             Assert.True(options.sound);
             File.Delete(path);
         }
+
+        [Fact]
+        public void AnEmptyPlayerNameIsLoadedAsEmpty()
+        {
+            string path = Path.GetTempFileName();
+            new Options().Save(path);
+            Options options = new Options();
+            options.playerName = "Gawain";
+            options.Load(path);
+            Assert.Equal("", options.playerName);
+            File.Delete(path);
+        }
     }
 }
