@@ -260,7 +260,8 @@ namespace Zombiez
                     Zombie z;
 
                     // Each queued zombie goes into the first dead slot; with no free slot it is
-                    // dropped.
+                    // dropped, except an Ender, which takes the first live creep's slot (slot 0's
+                    // with no creep).
                     while ((z = zombieQueue.ExtractZombie()) != null)
                     {
                         bool Ender = false;
@@ -279,7 +280,7 @@ namespace Zombiez
 
                         for (int i = 0; i < zombieList.Length; ++i)
                         {
-                            // For an Ender, the last alive creep-type slot is chosen as target.
+                            // For an Ender, the first alive creep-type slot is chosen as target.
                             if (Ender && zombieList[i].isAlive())
                             {
                                 // Grab one of the alive zombies
@@ -291,10 +292,11 @@ namespace Zombiez
                                 }
                             }
 
-                            if (i == zombieList.Length)
+                            if (z.ZombieType == ZombieType.Ender && i == zombieList.Length - 1 && zombieList[i].isAlive())
                             {
-                                // kill off one of the zombies if nothing found
+                                // kill off one of the zombies if nothing found, and take its slot
                                 zombieList[target].setAlive(false, soundBank);
+                                i = target;
                             }
 
                             if (!zombieList[i].isAlive())

@@ -211,7 +211,7 @@ namespace Zombiez
 	        leftFore.p = fore.p - leftStart;
 	        leftFore.u = khat;
 	        leftFore.v = lhat;
-	        leftFore.offset = new Vector2(1.0f, 1.0f);
+	        leftFore.offset = new Vector2(1.0f, 0.0f);
 	        leftFore.z = 1.0f;
 	        leftFore.color = Pain.Tint(Color.Lerp(bodyColor, Color.Black, gray), painRate);
 	        leftFore.force = 3.0f;

@@ -26,7 +26,11 @@ namespace Zombiez
         }
 
         void FetchCallback(string res) {
-            ready = int.TryParse(res, out rank);
+            int parsed;
+            if (int.TryParse(res, out parsed)) {
+                rank = parsed;
+                ready = true;
+            }
         }
 
         public bool Ready {
@@ -65,8 +69,8 @@ namespace Zombiez
         }
 
         /// <summary>
-        /// Reply format is name,milliseconds pairs joined by '&amp;'. At most kMaxScores are kept.
-        /// An entry without a comma throws, and an unparsable time becomes -1 second.
+        /// Reply format is URL-escaped name,milliseconds pairs joined by '&amp;'. At most kMaxScores
+        /// are kept. An entry without a comma throws, and an unparsable time becomes -1 second.
         /// </summary>
         void FetchCallback(string res)
         {
@@ -75,7 +79,7 @@ namespace Zombiez
             for (int i = 0; i < scoreCount; ++i)
             {
                 string[] parts = lines[i].Split(new char[] { ',' });
-                scores[i].name = parts[0];
+                scores[i].name = Uri.UnescapeDataString(parts[0]);
                 if (!float.TryParse(parts[1], out scores[i].time))
                     scores[i].time = -1000.0f;
                 scores[i].time /= 1000.0f;
@@ -106,7 +110,7 @@ namespace Zombiez
         }
 
         /// <summary>
-        /// Sends the run's stats as a key=value&amp;... string, posted encrypted.
+        /// Sends the run's stats as a key=value&amp;... string, values URL-escaped, posted encrypted.
         /// </summary>
         public static void Submit(string name, RunStats runStats) {
 
@@ -162,7 +166,7 @@ namespace Zombiez
                     builder.Append("&");
                 builder.Append(pair.Key);
                 builder.Append("=");
-                builder.Append(pair.Value);
+                builder.Append(Uri.EscapeDataString(pair.Value));
             }
 
             submitting = true;

@@ -463,6 +463,7 @@ namespace Zombiez
 				weeklyScores = new HighScores();
 				allTimeScores = new HighScores();
 				fetchTicker = 0.0f;
+				fadeTicker = 0.0f;
 				mode = MenuMode.Main;
 			}
 		}

@@ -27,11 +27,12 @@ namespace Zombiez
 		public void Load(string filename)
         {
             //assign vars with values in XML
+            XmlTextReader reader = null;
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
 
-                XmlTextReader reader = new XmlTextReader(filename);
+                reader = new XmlTextReader(filename);
                 // A null resolver stops the reader from fetching external entities or DTDs named
                 // in the file.
                 reader.XmlResolver = null;
@@ -76,11 +77,14 @@ namespace Zombiez
                     // ends the load.
                     reader.ReadEndElement();
                 }
-                // The reader stays open if an exception is thrown above.
-                reader.Close();
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
             }
 		}
 		
@@ -91,9 +95,10 @@ namespace Zombiez
         {
 		
 			// Create the xmlTextWriter
+			XmlTextWriter xmlTW = null;
 			try
 			        {   
-			        XmlTextWriter xmlTW = new XmlTextWriter(filename, Encoding.UTF8);
+			        xmlTW = new XmlTextWriter(filename, Encoding.UTF8);
 
 			  
 			        // Format the XML
@@ -114,6 +119,8 @@ namespace Zombiez
 			        }
 			        catch (Exception)
 			        {
+			        // A failed write still lets go of the file; closing flushes, so it may fail too.
+			        try { if (xmlTW != null) xmlTW.Close(); } catch (Exception) { }
 			        }
         }
     }

@@ -217,8 +217,8 @@ namespace Zombiez
         }
 
         /// <summary>
-        /// Walks one bucket list and pairs body outBodyIdx with each body at an index at or above
-        /// it, so each pair is tested once from the lower index.
+        /// Walks one bucket list and pairs body outBodyIdx with each body at an index above it, so
+        /// each pair is tested once from the lower index and no body with itself.
         /// </summary>
         void ColDetBucketList(Body[] colBodies, int outBodyIdx, int heapIdx, ref uint colJointCount)
         {
@@ -227,7 +227,7 @@ namespace Zombiez
                 int inBodyIdx = bucketHeap[heapIdx + 1];
                 heapIdx = bucketHeap[heapIdx];
 
-                if (inBodyIdx >= outBodyIdx)
+                if (inBodyIdx > outBodyIdx)
                 {
                     Body outBody = colBodies[outBodyIdx];
                     Body inBody = colBodies[inBodyIdx];

@@ -81,10 +81,10 @@ namespace Zombiez
         /// </summary>
         public void QueueHit()
         {
-            hitList[hitAge].Stop();
-            // Stops the current slot, then advances with wraparound at 31. The size is hard-coded
-            // to match the arrays.
+            // Advances with wraparound at 31, then stops the oldest sound that held that slot. The
+            // size is hard-coded to match the arrays.
             hitAge = (hitAge != 31) ? ++hitAge : 0;
+            hitList[hitAge].Stop();
             hitQueue[hitAge] = true;
         }
 
@@ -93,8 +93,8 @@ namespace Zombiez
         /// </summary>
         public void QueueSplat()
         {
-            splatList[splatAge].Stop();
             splatAge = (splatAge != 15) ? ++splatAge : 0;
+            splatList[splatAge].Stop();
             splatQueue[splatAge] = true;
         }
 

@@ -372,9 +372,7 @@ namespace Zombiez
                 // while idle and the next scroll is handled at once.
                 this.scrollTimer -= dt;
 
-                // The flag starts true whenever a zombie was hovered before, even one not under
-                // the cursor now, so once hoverZombie is set the kBlank reset below never fires.
-                bool mouseOnZombie = null != this.hoverZombie;
+                bool mouseOnZombie = false;
                 for (int i = 0; i < zombieList.Length; ++i)
                 {
                     if (zombieList[i].isAlive())

@@ -184,11 +184,12 @@ namespace Zombiez
                 return;
             vertb.SetData<VertexPositionColorTexture>(verts, 0, vertCount);
             idxb.SetData<int>(idxs, 0, idxCount);
-            // before anything, we need to scissor
+            // before anything, we need to scissor; clip Y points up and pixel Y down, so the
+            // rectangle's top comes from the clip range's top
             Vector3 min = 0.5f * (Vector3.Min(screenMin, screenMax) + new Vector3(1));
             Vector3 max = 0.5f * (Vector3.Max(screenMin, screenMax) + new Vector3(1));
             Vector3 range = max - min;
-            device.ScissorRectangle = new Rectangle((int)(min.X * device.Viewport.Width), (int)(min.Y * device.Viewport.Height), 
+            device.ScissorRectangle = new Rectangle((int)(min.X * device.Viewport.Width), (int)((1.0f - max.Y) * device.Viewport.Height), 
                 (int)(range.X * device.Viewport.Width), (int)(range.Y * device.Viewport.Height));
             device.RasterizerState = scissorNoCull;
             if (device.DepthStencilState != noDepthBuffer)

@@ -807,7 +807,9 @@ namespace Zombiez
             {
                 // Knight missiles whose Damage was zeroed by a hit stop moving and cannot hit
                 // again. They remain in their slot so Draw can animate the splash until Width
-                // reaches zero.
+                // reaches zero, and then free it.
+                if (zombieMissiles[i] != null && zombieMissiles[i].Damage <= 0 && zombieMissiles[i].Width <= 0)
+                    zombieMissiles[i] = null;
                 if (zombieMissiles[i] != null && zombieMissiles[i].Damage > 0)
                 {
                     zombieMissiles[i].Position += zombieMissiles[i].Speed * zombieMissiles[i].Normal;

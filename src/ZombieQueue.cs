@@ -178,8 +178,8 @@ namespace Zombiez
         }
 
         /// <summary>
-        /// Picks the zombie that has moved furthest down the lane. It hands it over only once its
-        /// rear edge, pos.Y - rad, is past worldMax.Y (700). Its slot is cleared, so the caller
+        /// Picks the zombie whose rear edge, pos.Y - rad, is furthest down the lane. It hands it
+        /// over only once that edge is past worldMax.Y (700). Its slot is cleared, so the caller
         /// takes ownership. Returns null when nothing has crossed.
         /// </summary>
         public Zombie ExtractZombie()
@@ -187,7 +187,7 @@ namespace Zombiez
             float max = -1e12f;
             int index = -1;
             for (int i = 0; i < kMaxZombies; ++i) {
-                if (zombies[i] != null && max < zombies[i].body.pos.Y)
+                if (zombies[i] != null && max < zombies[i].body.pos.Y - zombies[i].body.rad)
                 {
                     max = zombies[i].body.pos.Y - zombies[i].body.rad;
                     index = i;

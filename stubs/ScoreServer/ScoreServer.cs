@@ -2,7 +2,7 @@
 // 127.0.0.1 and the game reaches it through the http_proxy setting, so the game's URLs stay as
 // they are. It keeps what is submitted for as long as it runs.
 //   GET  .../Fetch.php?hour_limit=H              the ten fastest runs of the last H hours,
-//                                                as name,milliseconds pairs joined by '&'
+//                                                as escaped name,milliseconds pairs joined by '&'
 //   GET  .../Fetch.php?scores_near=MS&get_rank=1 the place a time of MS would take
 //   POST .../Submit.php                          a run, base64 of an IV and its 3DES-CBC text
 using System;
@@ -100,7 +100,7 @@ namespace Zombiez.Stubs
 			{
 				int split = pair.IndexOf('=');
 				if (split > 0)
-					pairs[pair.Substring(0, split)] = pair.Substring(split + 1);
+					pairs[pair.Substring(0, split)] = WebUtility.UrlDecode(pair.Substring(split + 1));
 			}
 			return pairs;
 		}
@@ -117,7 +117,7 @@ namespace Zombiez.Stubs
 				}
 				DateTime since = DateTime.UtcNow.AddHours(-double.Parse(query["hour_limit"]));
 				return string.Join("&", runs.Where(r => r.arrival >= since).OrderBy(r => r.milliseconds)
-					.Take(kMaxScores).Select(r => r.name + "," + r.milliseconds));
+					.Take(kMaxScores).Select(r => Uri.EscapeDataString(r.name) + "," + r.milliseconds));
 			}
 		}
 

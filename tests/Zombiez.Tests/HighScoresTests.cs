@@ -37,13 +37,13 @@ namespace Zombiez.Tests
             run.time = 4.25f;
             run.buildHistory.Push(0);
             run.buildHistory.Push(3);
-            HighScores.Submit("Percival", run);
+            HighScores.Submit("Percival & Kay=1", run);
             Assert.True(Wait(() => !HighScores.Submitting));
 
             HighScores weekly = new HighScores();
             weekly.Fetch(168);
             Assert.True(Wait(() => weekly.Ready));
-            HighScores.Entry entry = weekly.Scores.Take(weekly.ScoreCount).Single(e => e.name == "Percival");
+            HighScores.Entry entry = weekly.Scores.Take(weekly.ScoreCount).Single(e => e.name == "Percival & Kay=1");
             Assert.Equal(4.25f, entry.time);
             Assert.Equal(2, Rank(5000));
             Assert.Equal(1, Rank(4000));

@@ -24,6 +24,9 @@ namespace Zombiez.Tests
             Body light = MakeBody("zombie", (uint)BodyType.kZombie, 10.0f, 1.0f);
             object met = null;
             physics.AddCollisionHandler((uint)BodyType.kZombie, (uint)BodyType.kKnight, (b0, b1) => met = b0.owner + "+" + b1.owner);
+            // No body is paired with itself.
+            bool self = false;
+            physics.AddCollisionHandler((uint)BodyType.kZombie, (uint)BodyType.kZombie, (b0, b1) => self = true);
             physics.AddBody(heavy);
             physics.AddBody(light);
 
@@ -32,6 +35,7 @@ namespace Zombiez.Tests
             Assert.True(light.pos.X - heavy.pos.X > 19.0f);
             Assert.True(light.pos.X - 10.0f > 2.0f * (0.0f - heavy.pos.X));
             Assert.True(met is "knight+zombie" || met is "zombie+knight");
+            Assert.False(self);
         }
 
         [Fact]

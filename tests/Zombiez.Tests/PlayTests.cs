@@ -98,6 +98,65 @@ namespace Zombiez.Tests
         }
 
         [Fact]
+        public void AnEnderComingDownTheLaneTakesACreepsPlaceInAFullField()
+        {
+            game.NewGame();
+            ZombieQueue queue = GameFixture.Get<ZombieQueue>(game.Game, "zombieQueue");
+            Zombie ender = new Zombie(700.0f, 5000.0f);
+            bool placed = game.Invoke(() =>
+            {
+                Zombie[] field = game.Battlefield.zombieList;
+                for (int i = 0; i < field.Length; ++i)
+                {
+                    field[i] = new Zombie(100.0f + i % 64 * 9.0f, 100.0f + i / 64 * 18.0f);
+                    field[i].setCreep(0);
+                    field[i].setAlive(true, null);
+                }
+                ender.setEnder(1);
+                ender.setAlive(true, null);
+                Zombie[] lane = GameFixture.Get<Zombie[]>(queue, "zombies");
+                lane[Array.IndexOf(lane, null)] = ender;
+                game.Battlefield.Update(1.0f / 60.0f, game.Game.GraphicsDevice, queue, GameFixture.Get<Input>(game.Game, "input"));
+                bool found = Array.IndexOf(field, ender) >= 0;
+                foreach (Zombie zombie in field)
+                    zombie.setAlive(false, null);
+                return found;
+            });
+            Assert.True(placed);
+        }
+
+        [Fact]
+        public void TheZombieKnightsBeamSlotsComeFreeAfterTheirSplash()
+        {
+            game.NewGame();
+            game.Invoke(() =>
+            {
+                Knight knight = game.Knight;
+                ParticleBarn particles = GameFixture.Get<ParticleBarn>(game.Battlefield, "particleBarn");
+                ZombieQueue queue = GameFixture.Get<ZombieQueue>(game.Game, "zombieQueue");
+                Zombie zknight = new Zombie(400.0f, 200.0f);
+                zknight.setKnight(0);
+                Missile[] slots = GameFixture.Get<Missile[]>(zknight, "zombieMissiles");
+                Missile[] beams = new Missile[slots.Length];
+                for (int i = 0; i < slots.Length; ++i)
+                {
+                    // A beam on the knight hits him in the next update.
+                    slots[i] = beams[i] = new Missile(knight.body.pos, knight.body.pos + Vector2.UnitY, 4.0f, 18.0f, 2.0f, 1.0f, true);
+                    zknight.updateKnight(1.0f / 60.0f, knight, particles, game.Battlefield.soundBank, game.Battlefield.zombieList, queue);
+                    Assert.Equal(0.0f, beams[i].Damage);
+                }
+                ZGraphics world = new ZGraphics(game.Game.GraphicsDevice, 6 * 14336, 6 * 30720);
+                for (int frame = 0; frame < 600 && beams.Any(b => b.Width > 0.0f); ++frame)
+                {
+                    zknight.Draw(world);
+                    world.Reset();
+                }
+                zknight.updateKnight(1.0f / 60.0f, knight, particles, game.Battlefield.soundBank, game.Battlefield.zombieList, queue);
+                Assert.DoesNotContain(slots, s => beams.Contains(s));
+            });
+        }
+
+        [Fact]
         public void FullCardPowerDealsACardAndEachSkillActs()
         {
             game.NewGame();
