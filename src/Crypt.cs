@@ -37,9 +37,8 @@ namespace Zombiez
         public Crypt(float x, float y, int i)
         {
             body = new Body(this);
-            body.type = 4;
-            // Collides with every body type mask bit.
-            body.collides = 255;
+            body.type = (uint)BodyType.kCrypt;
+            body.collides = (uint)BodyType.kAll;
             body.pos.X = x;
             body.pos.Y = y;
             body.oldPos.X = x;

@@ -16,11 +16,11 @@ namespace Zombiez
         public bool filled;
         public DamageRing()
         {
-            // Non-physical so it reports overlaps without pushing anything; type 8 is the flag the
+            // Non-physical so it reports overlaps without pushing anything; kDamage is the type the
             // barn registers collision handlers for.
             body = new Body(this);
             body.physical = false;
-            body.type = 8u;
+            body.type = (uint)BodyType.kDamage;
         }
         public static void KnightCollisionHandler(Body b0, Body b1) {
             // The pair can arrive in either order, so the ring and the target are picked out by
@@ -67,8 +67,8 @@ namespace Zombiez
             rings[count].body.pos.X = x;
             rings[count].body.pos.Y = y;
             rings[count].body.rad = rad;
-            // collides is a bit mask matched against body types: 1 knight, 2 zombie, 4 crypt, as
-            // wired in Initialize.
+            // collides is a bit mask of BodyType matched against body types, as wired in
+            // Initialize.
             rings[count].body.collides = collides;
             rings[count].damage = damage;
             rings[count].filled = filled;
@@ -77,11 +77,11 @@ namespace Zombiez
         }
         public void Initialize(Physics physics)
         {
-            // Each handler pairs ring type 8 with one target type; a new target type needs its own
+            // Each handler pairs the ring type with one target type; a new target type needs its own
             // handler here.
-            physics.AddCollisionHandler(8u, 1u, DamageRing.KnightCollisionHandler);
-            physics.AddCollisionHandler(8u, 2u, DamageRing.ZombieCollisionHandler);
-            physics.AddCollisionHandler(8u, 4u, DamageRing.CryptCollisionHandler);
+            physics.AddCollisionHandler((uint)BodyType.kDamage, (uint)BodyType.kKnight, DamageRing.KnightCollisionHandler);
+            physics.AddCollisionHandler((uint)BodyType.kDamage, (uint)BodyType.kZombie, DamageRing.ZombieCollisionHandler);
+            physics.AddCollisionHandler((uint)BodyType.kDamage, (uint)BodyType.kCrypt, DamageRing.CryptCollisionHandler);
         }
         public void Update(Physics physics)
         {

@@ -99,8 +99,8 @@ namespace Zombiez
         public Knight(float x, float y, float worldMinX, float worldMinY, float worldMaxX, float worldMaxY)
 		{
             body = new Body(this);
-            body.type = 1;
-            body.collides = 255;
+            body.type = (uint)BodyType.kKnight;
+            body.collides = (uint)BodyType.kAll;
 			body.pos.X = x;
 			body.pos.Y = y;
 			body.oldPos.X = x;

@@ -81,8 +81,8 @@ namespace Zombiez
 		public Zombie(float x, float y)
 		{
 			body = new Body(this);
-			body.type = 0x02;
-			body.collides = 0xFF;
+			body.type = (uint)BodyType.kZombie;
+			body.collides = (uint)BodyType.kAll;
 			body.pos.X = x;
 			body.pos.Y = y;
 			body.oldPos.X = x;
