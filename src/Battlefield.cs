@@ -264,7 +264,7 @@ namespace Zombiez
                     // with no creep).
                     while ((z = zombieQueue.ExtractZombie()) != null)
                     {
-                        bool Ender = false;
+                        bool seekingCreep = false;
 
                         // target for killing off
                         int target = 0;
@@ -275,20 +275,20 @@ namespace Zombiez
                         // First, determine if type is Ender
                         if (z.ZombieType == ZombieType.Ender)
                         {
-                            Ender = true;
+                            seekingCreep = true;
                         }
 
                         for (int i = 0; i < zombieList.Length; ++i)
                         {
                             // For an Ender, the first alive creep-type slot is chosen as target.
-                            if (Ender && zombieList[i].isAlive())
+                            if (seekingCreep && zombieList[i].isAlive())
                             {
                                 // Grab one of the alive zombies
                                 if (zombieList[i].ZombieType == ZombieType.Creep || zombieList[i].ZombieType == ZombieType.CreepAdv ||
                                     zombieList[i].ZombieType == ZombieType.CreepUlt || zombieList[i].ZombieType == ZombieType.CreepBeta)
                                 {
                                     target = i;
-                                    Ender = false;
+                                    seekingCreep = false;
                                 }
                             }
 
@@ -468,8 +468,8 @@ namespace Zombiez
                 state = BattlefieldState.kActive;
             }
 
-            // Iterate through all zombies to find an Ender
-            bool EnderPresent = false;
+            // Iterate through all zombies to find a boss
+            bool bossPresent = false;
             // The first alive Ender or zombie Knight sets the aura; a Knight also counts as
             // present.
             for (int i = 0; i < zombieList.Length; ++i)
@@ -479,18 +479,18 @@ namespace Zombiez
                     // set up colors of aura
                     if (ZombieType.Ender == zombieList[i].ZombieType)
                     {
-                        EnderPresent = true;
+                        bossPresent = true;
                         glow.minColor = new Color((byte)255, (byte)191, (byte)127);
                         glow.maxColor = new Color((byte)255, (byte)255, (byte)191);
                     }
                     else if (ZombieType.Knight == zombieList[i].ZombieType)
                     {
-                        EnderPresent = true;
+                        bossPresent = true;
                         glow.minColor = new Color((byte)127, (byte)32, (byte)255);
                         glow.maxColor = new Color((byte)255, (byte)127, (byte)255);
                     }
 
-                    if (EnderPresent)
+                    if (bossPresent)
                     {
                         glow.pos = zombieList[i].body.pos;
                         glow.scale = 100.0f;
@@ -499,8 +499,8 @@ namespace Zombiez
                 }
             }
 
-            // update aura opacity, dependent on the presence of an Ender zombie
-            glow.opacity = MathHelper.Clamp(glow.opacity + (EnderPresent ? dt : -dt), 0.0f, 1.0f);
+            // update aura opacity, dependent on the presence of a boss
+            glow.opacity = MathHelper.Clamp(glow.opacity + (bossPresent ? dt : -dt), 0.0f, 1.0f);
 
                 glow.Update(dt);
             if (doMist)

@@ -139,9 +139,9 @@ namespace Zombiez
 	        // This gives the head a bobble before and after the attack.
 	        Vector2 b = smoothDt*Rotate(attackBasis, 2.0f*(float)Math.PI*attackDirection*attackTicker);
 
-	        // Fixed rotation of the lunge offset by -0.5·kMinBreath (a quarter turn) times the
-	        // attack side, used only to push the body sideways.
-	        Vector2 abb = Rotate(b, attackDirection*(-0.5f)*kMinBreath);
+	        // Fixed rotation of the lunge offset by a quarter turn against the attack side, used
+	        // only to push the body sideways.
+	        Vector2 abb = Rotate(b, attackDirection*(-0.5f)*MathHelper.Pi);
 
 	        head.p += b;
 
@@ -351,14 +351,13 @@ namespace Zombiez
         }
 
         /// <summary>
-        /// Here c holds the sine and s the cosine; the result is a standard counter-clockwise
-        /// rotation of v by t radians.
+        /// Counter-clockwise rotation of v by t radians.
         /// </summary>
         private static Vector2 Rotate(Vector2 v, float t)
         {
-            float c = (float)Math.Sin(t);
-            float s = (float)Math.Cos(t);
-            return new Vector2(v.X * s - v.Y * c, v.X * c + v.Y * s);
+            float s = (float)Math.Sin(t);
+            float c = (float)Math.Cos(t);
+            return new Vector2(v.X * c - v.Y * s, v.X * s + v.Y * c);
         }
 
         private static System.Random random = new Random();

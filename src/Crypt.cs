@@ -76,14 +76,13 @@ namespace Zombiez
         }
 
         /// <summary>
-        /// The rotation angle follows this method's own sin and cos assignment. At PI/4 both are
-        /// equal, which is the only angle used here.
+        /// Counter-clockwise rotation by t radians.
         /// </summary>
         private static Vector2 Rotate(Vector2 v, float t)
         {
-            float cost = (float)Math.Sin(t);
-            float sint = (float)Math.Cos(t);
-            return new Vector2(v.X * sint - v.Y * cost, v.X * cost + v.Y * sint);
+            float sint = (float)Math.Sin(t);
+            float cost = (float)Math.Cos(t);
+            return new Vector2(v.X * cost - v.Y * sint, v.X * sint + v.Y * cost);
         }
         
         public void Update(float dt, GibBarn gibBarn)

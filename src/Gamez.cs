@@ -463,7 +463,7 @@ namespace Zombiez {
         }
 
         public void Update(float dt, Vector2 pos, Vector2 dir, Vector2 vel, float rad, float swingDelay, float health, float painTicker) {
-            // Animatumunon floatum
+            // Walk and attack stance
             animWalkPhase += MathHelper.Clamp(40.0f*vel.Length(), 2, 10)*dt;
             // Limb swing scales with speed up to speed 0.1 (full amplitude), but never drops below
             // half so the idle pose keeps some motion.
@@ -496,7 +496,7 @@ namespace Zombiez {
             // of 0.6.
             float s = 0.6f * (1-0.15f*painTicker) * rad;    // Scale
 
-            // Extra animatume
+            // Swing progress, 0 to 1
             float tax = (float)swingDelay / 60.0f;
             tax = MathHelper.Max(tax, 0);
             tax = MathHelper.SmoothStep(1.0f, 0.0f, tax);
@@ -515,16 +515,16 @@ namespace Zombiez {
 
             float swingRotAmp = 0.075f * animWalkMult;
             float headBobAmp = 0.075f * animWalkMult;
-            float eChunkLoadAmp = 0.2f * animWalkMult;
+            float handRotAmp = 0.2f * animWalkMult;
             float plumeBobAmp = swingRotAmp;
             // Cubing the walk multiplier makes the boot shuffle almost vanish when idle: 0.5 gives
             // 0.1875, full speed gives 1.5.
-            float deathRollAmp = animWalkMult*animWalkMult*animWalkMult*1.5f;
+            float bootShuffleAmp = animWalkMult*animWalkMult*animWalkMult*1.5f;
             
             float headBobTax = (float)(headBobAmp*Math.Sin(animWalkPhase + 1.0f));
             float plumeBobTax = (float)(plumeBobAmp*Math.Cos(animWalkPhase + 1.0f));
-            float eChunkLoadTax = (float)(eChunkLoadAmp*Math.Sin(animWalkPhase + 0.5f)) + atax;
-            float deathRollTax = (float)(deathRollAmp*Math.Sin(animWalkPhase));
+            float handRotTax = (float)(handRotAmp*Math.Sin(animWalkPhase + 0.5f)) + atax;
+            float bootShuffleTax = (float)(bootShuffleAmp*Math.Sin(animWalkPhase));
 
             // Body
             body.p = p + dir*tay;
@@ -580,8 +580,8 @@ namespace Zombiez {
             // The hand hangs from p rather than body.p, so the lunge does not move it; only the
             // swing circle does.
             hand.p = p + (stx) * body.u + (sty) * body.v;
-            hand.u = 0.5f*s*Rotate(Vector2.Normalize(body.u), 0.325f*(float)Math.PI + eChunkLoadTax);
-            hand.v = 0.5f*s*Rotate(Vector2.Normalize(body.v), 0.325f*(float)Math.PI + eChunkLoadTax);
+            hand.u = 0.5f*s*Rotate(Vector2.Normalize(body.u), 0.325f*(float)Math.PI + handRotTax);
+            hand.v = 0.5f*s*Rotate(Vector2.Normalize(body.v), 0.325f*(float)Math.PI + handRotTax);
             hand.offset = new Vector2(0, 0);
             hand.z = 1.25f;
             hand.color = new Color(255, 165, 126);
@@ -621,7 +621,7 @@ namespace Zombiez {
             swordTip = tip.p;
             
             // Boot L
-            bootL.p = p + 1.0f*s*v + s*deathRollTax*u;
+            bootL.p = p + 1.0f*s*v + s*bootShuffleTax*u;
             bootL.u = 0.5f*s*v;
             bootL.v = 0.75f*s*u;
             bootL.offset = new Vector2(0, 0.5f);
@@ -630,7 +630,7 @@ namespace Zombiez {
             bootL.force = 6;
 
             // Boot R
-            bootR.p = p - 1.0f*s*v - s*deathRollTax*u;
+            bootR.p = p - 1.0f*s*v - s*bootShuffleTax*u;
             bootR.u = 0.5f*s*v;
             bootR.v = 0.75f*s*u;
             bootR.offset = bootL.offset;

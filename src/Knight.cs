@@ -178,12 +178,12 @@ namespace Zombiez
 
             Vector2 vel = body.pos - body.oldPos;
 
-            Vector2 temp = input.pos - body.pos;
-			Vector2 dirVec = Vector2.Normalize(temp);
+            Vector2 toCursor = input.pos - body.pos;
+			Vector2 dirVec = Vector2.Normalize(toCursor);
 
             // dir turns toward the cursor by adding half a unit vector and renormalizing, so it
             // lags a sharp turn by a frame or two. It is frozen while dashing.
-            if (temp.Length() != 0 && !dashing)
+            if (toCursor.Length() != 0 && !dashing)
                 dir = Vector2.Normalize(dir + kTurnRate * dirVec);
 
             mouseStateCurrent = Mouse.GetState();
@@ -698,7 +698,7 @@ namespace Zombiez
                     // The particle count grows with Damage times Radius. For example, with a
                     // damage of 100 and a radius of 30 the loop runs 100 * 30 / 5000 = 0.6, so it
                     // emits one particle per frame.
-                    for (int zzz = 0; zzz < knightMissiles[i].Damage* knightMissiles[i].Radius/5000; zzz++)
+                    for (int j = 0; j < knightMissiles[i].Damage* knightMissiles[i].Radius/5000; j++)
                     {
                         // The angle is picked between 0 and about pi, and the random sign then
                         // flips the Y offset. Together they cover the whole circle of the beam's

@@ -718,14 +718,14 @@ namespace Zombiez
 				textSize *= scale;
 				// Centres the text across the full viewport width, using its measured size after
 				// scaling.
-				Vector2 sloth = new Vector2(0.5f * (width - textSize.X), y);
-				TextFx.DrawString(spriteBatch, smallFont, str, sloth, color, scale);
+				Vector2 textPos = new Vector2(0.5f * (width - textSize.X), y);
+				TextFx.DrawString(spriteBatch, smallFont, str, textPos, color, scale);
 			}
 			else {
 				Vector2 textSize = font.MeasureString(str);
 				textSize *= scale;
-				Vector2 sloth = new Vector2(0.5f * (width - textSize.X), y);
-				TextFx.DrawString(spriteBatch, font, str, sloth, color, scale);
+				Vector2 textPos = new Vector2(0.5f * (width - textSize.X), y);
+				TextFx.DrawString(spriteBatch, font, str, textPos, color, scale);
 			}
 		}
 
@@ -734,14 +734,14 @@ namespace Zombiez
 				Vector2 textSize = smallFont.MeasureString(str);
 				textSize *= scale;
 				// Centres the text within a column of the given width that starts at xPos.
-				Vector2 sloth = new Vector2(0.5f * (width - textSize.X) + xPos, y);
-				TextFx.DrawString(spriteBatch, smallFont, str, sloth, color, scale);
+				Vector2 textPos = new Vector2(0.5f * (width - textSize.X) + xPos, y);
+				TextFx.DrawString(spriteBatch, smallFont, str, textPos, color, scale);
 			}
 			else {
 				Vector2 textSize = font.MeasureString(str);
 				textSize *= scale;
-				Vector2 sloth = new Vector2(0.5f * (width - textSize.X) + xPos, y);
-				TextFx.DrawString(spriteBatch, font, str, sloth, color, scale);
+				Vector2 textPos = new Vector2(0.5f * (width - textSize.X) + xPos, y);
+				TextFx.DrawString(spriteBatch, font, str, textPos, color, scale);
 			}
 		}
 	}

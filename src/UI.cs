@@ -133,10 +133,10 @@ namespace Zombiez
                 this.statNameHeight = this.portraitDim / 3;
                 this.upgradeStatBox = new Point(this.topRightBox.X + this.statBoxWidth, this.topRightBox.Y + this.portraitDim * 2 + this.screenWidth / 9);
 
-                this.strBox = new Point(this.topRightBox.X, this.topRightBox.Y + this.portraitDim + 3 * this.statNameHeight);
-                this.dexBox = new Point(this.topRightBox.X, this.strBox.Y + 4 * this.statNameHeight);
-                this.charmBox = new Point(this.topRightBox.X, this.dexBox.Y + 4 * this.statNameHeight);
-                this.intangBox = new Point(this.topRightBox.X, this.charmBox.Y + 4 * this.statNameHeight);
+                this.strengthBox = new Point(this.topRightBox.X, this.topRightBox.Y + this.portraitDim + 3 * this.statNameHeight);
+                this.charismaBox = new Point(this.topRightBox.X, this.strengthBox.Y + 4 * this.statNameHeight);
+                this.luckBox = new Point(this.topRightBox.X, this.charismaBox.Y + 4 * this.statNameHeight);
+                this.devotionBox = new Point(this.topRightBox.X, this.luckBox.Y + 4 * this.statNameHeight);
 
                 this.skillOneOneBox = new Point(this.nameMin.X + (int)(this.portraitDim * 2.9), this.topRightBox.Y + this.portraitDim * 2);
                 this.skillOneTwoBox = new Point(this.skillOneOneBox.X + this.portraitDim * 2, this.topRightBox.Y + this.portraitDim * 2);
@@ -223,16 +223,16 @@ namespace Zombiez
                 // four stat-name hover areas. Their rectangles match what DrawLevelMenu paints.
                 // Slots 15 to 54 stay null.
                 buttonList[55] = new Button(new Rectangle(this.topRightBox.X, (this.topRightBox.Y + this.levelingDim) - 7, this.levelingDim, this.levelingDim / 9), ButtonActionState.kDone, "");
-                buttonList[56] = new Button(new Rectangle(this.upgradeStatBox.X, this.strBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddStrength, "");
+                buttonList[56] = new Button(new Rectangle(this.upgradeStatBox.X, this.strengthBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddStrength, "");
                 // The Charisma/Luck/Devotion action names go with the boxes labelled Aether, Luck
                 // and Devotion in DrawLevelMenu.
-                buttonList[57] = new Button(new Rectangle(this.upgradeStatBox.X, this.dexBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddCharisma, "");
-                buttonList[58] = new Button(new Rectangle(this.upgradeStatBox.X, this.charmBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddLuck, "");
-                buttonList[59] = new Button(new Rectangle(this.upgradeStatBox.X, this.intangBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddDevotion, "");
-                buttonList[60] = new Button(new Rectangle(this.strBox.X, this.strBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatStrength, "");
-                buttonList[61] = new Button(new Rectangle(this.dexBox.X, this.dexBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatCharisma, "");
-                buttonList[62] = new Button(new Rectangle(this.charmBox.X, this.charmBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatLuck, "");
-                buttonList[63] = new Button(new Rectangle(this.intangBox.X, this.intangBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatDevotion, "");
+                buttonList[57] = new Button(new Rectangle(this.upgradeStatBox.X, this.charismaBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddCharisma, "");
+                buttonList[58] = new Button(new Rectangle(this.upgradeStatBox.X, this.luckBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddLuck, "");
+                buttonList[59] = new Button(new Rectangle(this.upgradeStatBox.X, this.devotionBox.Y, this.statBoxDim, this.statBoxDim), ButtonActionState.kAddDevotion, "");
+                buttonList[60] = new Button(new Rectangle(this.strengthBox.X, this.strengthBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatStrength, "");
+                buttonList[61] = new Button(new Rectangle(this.charismaBox.X, this.charismaBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatCharisma, "");
+                buttonList[62] = new Button(new Rectangle(this.luckBox.X, this.luckBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatLuck, "");
+                buttonList[63] = new Button(new Rectangle(this.devotionBox.X, this.devotionBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight + this.statBoxDim), ButtonActionState.kStatDevotion, "");
 
                 // The hand starts with a copy of deck card 9, selected in slot 0. It is copied so
                 // that spending its charges does not change the deck entry.
@@ -463,34 +463,34 @@ namespace Zombiez
             Vector2 mouse = this.mouseGraphics.WorldToScreen(input.pos, this.spriteBatch.GraphicsDevice.Viewport.Width, this.spriteBatch.GraphicsDevice.Viewport.Height);
             Point pos = new Point((int)mouse.X, (int)mouse.Y);
             bool mouseOnButton = false;
-            for (int num = 0; num < this.buttonList.Length; num++)
+            for (int i = 0; i < this.buttonList.Length; i++)
             {
-                if (this.buttonList[num] != null)
+                if (this.buttonList[i] != null)
                 {
                     // A skill above level 1 becomes usable only once the previous entry in
                     // buttonList is used, which makes each three-skill group unlock in order. This
-                    // indexes num-1, so the rule depends on the earlier checks keeping it from
+                    // indexes i-1, so the rule depends on the earlier checks keeping it from
                     // slot 0.
-                    if ((this.buttonList[num].Level) <= k.getLevel() && !this.buttonList[num].used && this.buttonList[num].skillLevel != 1 && this.buttonList[num-1].used)
+                    if ((this.buttonList[i].Level) <= k.getLevel() && !this.buttonList[i].used && this.buttonList[i].skillLevel != 1 && this.buttonList[i-1].used)
                     {
-                        this.buttonList[num].usable = true;
-                        this.buttonList[num].hoverable = true;
+                        this.buttonList[i].usable = true;
+                        this.buttonList[i].hoverable = true;
                     }
-                    if ((this.buttonList[num].Level) <= k.getLevel() && !this.buttonList[num].used && this.buttonList[num].skillLevel == 1)
+                    if ((this.buttonList[i].Level) <= k.getLevel() && !this.buttonList[i].used && this.buttonList[i].skillLevel == 1)
                     {
-                        this.buttonList[num].usable = true;
-                        this.buttonList[num].hoverable = true;
+                        this.buttonList[i].usable = true;
+                        this.buttonList[i].hoverable = true;
                     }
 
 
 
                     if ((this.mouseStateCurrent.LeftButton == ButtonState.Pressed && this.mouseStatePrevious.LeftButton == ButtonState.Released))
                     {
-                        Rectangle rect = this.buttonList[num].Rectangle;
+                        Rectangle rect = this.buttonList[i].Rectangle;
                         Point point = new Point(pos.X, pos.Y);
                         if (rect.Contains(point))
                         {
-                            ButtonActionState state = this.buttonList[num].GetState();
+                            ButtonActionState state = this.buttonList[i].GetState();
                             switch (state)
                             {
                                 case ButtonActionState.kAddStrength:
@@ -562,9 +562,9 @@ namespace Zombiez
 
                     // Tooltips only cover buttons with skillLevel 1: the stat buttons (made with
                     // the short constructor) and the first skill of each group.
-                    if (this.buttonList[num].Rectangle.Contains(pos.X, pos.Y) && this.buttonList[num].skillLevel == 1)
+                    if (this.buttonList[i].Rectangle.Contains(pos.X, pos.Y) && this.buttonList[i].skillLevel == 1)
                     {
-                        ButtonActionState state = this.buttonList[num].GetState();
+                        ButtonActionState state = this.buttonList[i].GetState();
                         switch (state)
                         {
                             case ButtonActionState.kStatStrength:
@@ -603,17 +603,17 @@ namespace Zombiez
                             case ButtonActionState.kSkill:
                                 {
                                     this.state = HoverActionState.kSkill;
-                                    this.message = this.buttonList[num].message;
+                                    this.message = this.buttonList[i].message;
                                     break;
                                 }
                         }
-                        this.hoverButton.X = this.buttonList[num].Rectangle.X;
-                        this.hoverButton.Y = this.buttonList[num].Rectangle.Y;
+                        this.hoverButton.X = this.buttonList[i].Rectangle.X;
+                        this.hoverButton.Y = this.buttonList[i].Rectangle.Y;
                         // The tooltip background is the button frame colour at a quarter
                         // brightness, so light text stays readable on it.
-                        this.hoverColor.R = (byte)(buttonList[num].FrameColor.R / 4);
-                        this.hoverColor.G = (byte)(buttonList[num].FrameColor.G / 4);
-                        this.hoverColor.B = (byte)(buttonList[num].FrameColor.B / 4);
+                        this.hoverColor.R = (byte)(buttonList[i].FrameColor.R / 4);
+                        this.hoverColor.G = (byte)(buttonList[i].FrameColor.G / 4);
+                        this.hoverColor.B = (byte)(buttonList[i].FrameColor.B / 4);
                         mouseOnButton = true;
                     }
                     // Runs for every button, so hovering an early button gets reset to kBlank by
@@ -830,35 +830,35 @@ namespace Zombiez
             }
 
             // Body
-            DrawString(new Rectangle(this.strBox.X, this.strBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.strengthBox.X, this.strengthBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
                 this.strength.ToString(), Color.White, new Color(25, 25, 25, 225), Color.Black, true);
-            DrawString(new Rectangle(this.strBox.X, this.strBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
+            DrawString(new Rectangle(this.strengthBox.X, this.strengthBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
                 "Body", Color.White, new Color(0, 0, 100, 144), Color.Black);
-            DrawString(new Rectangle(this.upgradeStatBox.X, this.strBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.upgradeStatBox.X, this.strengthBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
                 "+", Color.White, plusColor, Color.Black, true);
 
             // Aether
-            DrawString(new Rectangle(this.dexBox.X, this.dexBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.charismaBox.X, this.charismaBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
                 this.charisma.ToString(), Color.White, new Color(25, 25, 25, 225), Color.Black, true);
-            DrawString(new Rectangle(this.dexBox.X, this.dexBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
+            DrawString(new Rectangle(this.charismaBox.X, this.charismaBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
                 "Aether", Color.White, new Color(0, 0, 100, 144), Color.Black);
-            DrawString(new Rectangle(this.upgradeStatBox.X, this.dexBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.upgradeStatBox.X, this.charismaBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
                 "+", Color.White, plusColor, Color.Black, true);
 
             // Luck
-            DrawString(new Rectangle(this.charmBox.X, this.charmBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.luckBox.X, this.luckBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
                 this.luck.ToString(), Color.White, new Color(25, 25, 25, 225), Color.Black, true);
-            DrawString(new Rectangle(this.charmBox.X, this.charmBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
+            DrawString(new Rectangle(this.luckBox.X, this.luckBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
                 "Luck", Color.White, new Color(0, 0, 100, 144), Color.Black);
-            DrawString(new Rectangle(this.upgradeStatBox.X, this.charmBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.upgradeStatBox.X, this.luckBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
                 "+", Color.White, plusColor, Color.Black, true);
 
             // Devotion
-            DrawString(new Rectangle(this.intangBox.X, this.intangBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.devotionBox.X, this.devotionBox.Y, this.statBoxWidth, this.statBoxDim), new Vector2(.04f, -.09f),
                 this.devotion.ToString(), Color.White, new Color(25, 25, 25, 225), Color.Black, true);
-            DrawString(new Rectangle(this.intangBox.X, this.intangBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
+            DrawString(new Rectangle(this.devotionBox.X, this.devotionBox.Y - this.statNameHeight, this.statNameWidth, this.statNameHeight), new Vector2(.075f, -.09f),
                 "Devotion", Color.White, new Color(0, 0, 100, 144), Color.Black);
-            DrawString(new Rectangle(this.upgradeStatBox.X, this.intangBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
+            DrawString(new Rectangle(this.upgradeStatBox.X, this.devotionBox.Y, this.statBoxDim, this.statBoxDim), new Vector2(.04f, -.09f),
                 "+", Color.White, plusColor, Color.Black, true);
 
             DrawString(new Rectangle(this.topRightBox.X, (this.topRightBox.Y + this.levelingDim) - 7, this.levelingDim, this.levelingDim / 9), new Vector2(.075f, -.09f),
@@ -1337,10 +1337,10 @@ namespace Zombiez
         Point powerMin;
         Point cardMin;
         Point upgradeStatBox;
-        Point strBox;
-        Point dexBox;
-        Point charmBox;
-        Point intangBox;
+        Point strengthBox;
+        Point charismaBox;
+        Point luckBox;
+        Point devotionBox;
         Point skillOneOneBox;
         Point skillOneTwoBox;
         Point skillTwoOneBox;

@@ -641,8 +641,8 @@ namespace Zombiez
 						bool facingTarget = Vector2.Dot(dir, toTargetNormalized) > zShootingThreshold;
 						if (facingTarget == true) {
                             currentVec = body.pos + dir * body.rad;
-                            float width = 3.0f;
-                            float life = 3.0f;
+                            float spitSpeed = 3.0f;
+                            float spitRadius = 3.0f;
                             // Spit damage is uniform between hitPower and 1.25 × hitPower.
                             // Example: with hitPower 8 it does 8 to 10 damage.
                             float mydamage = (float)random.NextDouble() * (hitPower * 1.25f - hitPower) + hitPower;
@@ -652,7 +652,7 @@ namespace Zombiez
                             {
                                 if (zombieMissiles[i] == null)
                                 {
-                                    zombieMissiles[i] = new Missile(currentVec, k.body.pos, width, life, 2f, mydamage, true);
+                                    zombieMissiles[i] = new Missile(currentVec, k.body.pos, spitSpeed, spitRadius, 2f, mydamage, true);
                                     break;
                                 }
                             }
@@ -815,20 +815,20 @@ namespace Zombiez
                     zombieMissiles[i].Position += zombieMissiles[i].Speed * zombieMissiles[i].Normal;
                     for (int j = 0; j < 5; ++j)
                     {
-                        // angle covers 0 to π, and xorify picks the half-plane, so particles
+                        // angle covers 0 to π, and direction picks the half-plane, so particles
                         // scatter around the whole rim of the missile.
                         float angle = (float)random.Next(0, 3141) / 1000.0f;
-                        int xorify;
+                        int direction;
                         if (random.Next(0,2) == 0)
                         {
-                            xorify = -1;
+                            direction = -1;
                         }
                         else
                         {
-                            xorify = 1;
+                            direction = 1;
                         }
                         SpawnParticles(particleBarn, 1, 1, new Vector2((float)(int)(zombieMissiles[i].Position.X + zombieMissiles[i].Radius * Math.Cos(angle)), 
-                                                                    (float)(int)(zombieMissiles[i].Position.Y + (xorify * (zombieMissiles[i].Radius * Math.Sin(angle))))), 
+                                                                    (float)(int)(zombieMissiles[i].Position.Y + (direction * (zombieMissiles[i].Radius * Math.Sin(angle))))), 
                                     ZombieGfx.RandomizeColor(random, Color.Purple, 50));
                     }
 
@@ -859,7 +859,7 @@ namespace Zombiez
                 {
                     swordGoingUp = false;
                 }
-                if (beamRingWidth >= zFacingThreshold * body.rad)
+                if (beamRingWidth >= 0.25f * body.rad)
                 {
                     swordGoingUp = true;
                 }
@@ -961,13 +961,13 @@ namespace Zombiez
 						    soundBank.PlayCue("zknight_spell");
 						    shooting = false;
                             currentVec = body.pos;
-                            float width = 4.0f;
-                            shotVec = AI.PredictCollision(k.body.pos, k.body.oldPos, body.pos, width); 
+                            float shotSpeed = 4.0f;
+                            shotVec = AI.PredictCollision(k.body.pos, k.body.oldPos, body.pos, shotSpeed); 
 						    shotVec.X += random.Next((int)-k.body.rad, (int)k.body.rad);
 						    shotVec.Y += random.Next((int)-k.body.rad, (int)k.body.rad);
 
-						    float height = 18.0f;
-						    float life = 2.0f;
+						    float shotRadius = 18.0f;
+						    float shotWidth = 2.0f;
 						    // Beam damage is uniform between 2 × hitPower and 3 × hitPower.
 						    float mydamage = (float)random.NextDouble() * hitPower + hitPower * 2;
 
@@ -975,7 +975,7 @@ namespace Zombiez
                             {
                                 if (zombieMissiles[i] == null)
                                 {                           
-                                    zombieMissiles[i] = new Missile(currentVec, shotVec, width, height, life, mydamage, true);
+                                    zombieMissiles[i] = new Missile(currentVec, shotVec, shotSpeed, shotRadius, shotWidth, mydamage, true);
                                     break;
                                 }
                             }
@@ -997,7 +997,7 @@ namespace Zombiez
 								    if (facingTarget == true && movedIn == true) {
 									    soundBank.PlayCue("zknight_beam");
 									    beamRingRad = 0;
-									    beamRingWidth = zFacingThreshold * body.rad * 3;
+									    beamRingWidth = 0.25f * body.rad * 3;
 									    beamRingColor = Color.Purple;
                                         shooting = true;
 									    spellDelay = 240;
@@ -1008,7 +1008,7 @@ namespace Zombiez
 									{
                                         soundBank.PlayCue("zknight_army");
 										beamRingRad = 0;
-										beamRingWidth = zFacingThreshold * body.rad * 3;
+										beamRingWidth = 0.25f * body.rad * 3;
 										beamRingColor = Color.Goldenrod;
 										spellDelay = 420;
 										zombieQueue.setSwarm(ZombieType.CreepUlt, 20, 0);
@@ -1021,7 +1021,7 @@ namespace Zombiez
                                 case 2:
 								    if (swordCount <= 0) {
 									    beamRingRad = 0;
-									    beamRingWidth = zFacingThreshold * body.rad;
+									    beamRingWidth = 0.25f * body.rad;
 									    beamRingColor = new Color(25, 25, 25);
 									    soundBank.PlayCue("zknight_sword");						
 									    spellDelay = 120;
@@ -1103,10 +1103,10 @@ namespace Zombiez
 					if (zombieMissiles[i] != null) {
                         if (zombieMissiles[i].Width > 0)
                         {
-                            float damage;
+                            float ringWidth;
                             if (zombieMissiles[i].Splashing == false)
                             {
-                                damage = (float)random.NextDouble() + zombieMissiles[i].Width;
+                                ringWidth = (float)random.NextDouble() + zombieMissiles[i].Width;
                             }
                             else
                             {
@@ -1115,10 +1115,10 @@ namespace Zombiez
                                 // rate rather than dt.
                                 zombieMissiles[i].Radius += 35f / 60f * (float)body.rad;
                                 zombieMissiles[i].Width -= 0.5f / 60f * (float)body.rad;
-                                damage = zombieMissiles[i].Width;
+                                ringWidth = zombieMissiles[i].Width;
                             }
 
-						    zGraphics.AddRing(zombieMissiles[i].Position, 10, zombieMissiles[i].Radius, damage, spitColor);
+						    zGraphics.AddRing(zombieMissiles[i].Position, 10, zombieMissiles[i].Radius, ringWidth, spitColor);
                         }
 					}
 				}
@@ -1134,18 +1134,18 @@ namespace Zombiez
 					{ 
                         if (zombieMissiles[i].Width > 0)
                         {
-                            float damage;
+                            float ringWidth;
                             if (zombieMissiles[i].Splashing == false)
                             {
-                                damage = (float)random.NextDouble() + zombieMissiles[i].Width;
+                                ringWidth = (float)random.NextDouble() + zombieMissiles[i].Width;
                             }
                             else
                             {
                                 zombieMissiles[i].Radius += 35f / 60f * (float)body.rad;
                                 zombieMissiles[i].Width -= 0.5f / 60f * (float)body.rad;
-                                damage = zombieMissiles[i].Width;
+                                ringWidth = zombieMissiles[i].Width;
                             }
-                            zGraphics.AddRing(zombieMissiles[i].Position, 10, zombieMissiles[i].Radius, damage, Color.Purple);
+                            zGraphics.AddRing(zombieMissiles[i].Position, 10, zombieMissiles[i].Radius, ringWidth, Color.Purple);
                         }
                     }
                 }
