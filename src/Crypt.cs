@@ -91,7 +91,7 @@ namespace Zombiez
             // ceil(5.2) = 6. Since crumbleCount < liveCount, at least one pillar is live, so the
             // search below ends. Only one pillar falls per Update, so a large hit crumbles over
             // several frames.
-            int crumbleCount = (int)Math.Ceiling(10.0f * health / maxHealth);
+            int crumbleCount = (int)Math.Ceiling(kPillarCount * health / maxHealth);
             int liveCount = 0;
             
             for(int i =0; i < livePillars.Length;++i)

@@ -657,8 +657,8 @@ namespace Zombiez
                 swordCount = 0;
                 swording = false;
                 gfx.swordColor = new Color(0.9f, 0.9f, 0.9f);
-                gfx.swordLength = (float)3;
-                gfx.swordWidth = (float)1;
+                gfx.swordLength = KnightGfx.baseSwordLength;
+                gfx.swordWidth = KnightGfx.baseSwordWidth;
                 swingRange = 40;
                 baseSwingSpeed = 60;
             }

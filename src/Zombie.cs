@@ -96,8 +96,8 @@ namespace Zombiez
 			lastDunk = -1;
 			toSmartTarget = new Vector2(0, 1);
 			painTicker = 0;
-			missileImmunity = new float[16];
-			explosionImmunity = new float[16];
+			missileImmunity = new float[Knight.kMaxMissiles];
+			explosionImmunity = new float[Battlefield.kMaxExplosions];
 			alive = false;
 			gfx.Initialize();
 			knockback = 1;
@@ -903,8 +903,8 @@ namespace Zombiez
 			} else { 
                 swordCount = 0;
                 knightGfx.swordColor = Color.Gold;
-                knightGfx.swordLength = 3;
-                knightGfx.swordWidth = 1;
+                knightGfx.swordLength = KnightGfx.baseSwordLength;
+                knightGfx.swordWidth = KnightGfx.baseSwordWidth;
                 swingRange = baseSwingRange;
                 swingSpeed = baseSwingSpeed;
                 speed = 0.1f;
