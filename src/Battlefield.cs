@@ -157,11 +157,11 @@ namespace Zombiez
                     theta = (i % 2 == 0) ? theta : -theta;
                     // The sine term maps -1..1 to 0..1, so size swings between half and full
                     // scale.
-                    float scaleAdd = MathHelper.Lerp(0.5f, 1.0f, 0.5f * (1.0f + (float)System.Math.Sin((double)(theta * 1.32f))));
+                    float scaleAdd = MathHelper.Lerp(0.5f, 1.0f, 0.5f * (1.0f + (float)System.Math.Sin(theta * 1.32f)));
 
-                    byte r = (byte)MathHelper.Lerp((float)minColor.R, (float)maxColor.R, 0.5f * (1.0f + (float)System.Math.Sin((double)(theta * 1.32f))));
-                    byte g = (byte)MathHelper.Lerp((float)minColor.G, (float)maxColor.G, 0.5f * (1.0f + (float)System.Math.Sin((double)(theta * 2.32f))));
-                    byte b = (byte)MathHelper.Lerp((float)minColor.B, (float)maxColor.B, 0.5f * (1.0f + (float)System.Math.Sin((double)(theta * 3.32f))));
+                    byte r = (byte)MathHelper.Lerp(minColor.R, maxColor.R, 0.5f * (1.0f + (float)System.Math.Sin(theta * 1.32f)));
+                    byte g = (byte)MathHelper.Lerp(minColor.G, maxColor.G, 0.5f * (1.0f + (float)System.Math.Sin(theta * 2.32f)));
+                    byte b = (byte)MathHelper.Lerp(minColor.B, maxColor.B, 0.5f * (1.0f + (float)System.Math.Sin(theta * 3.32f)));
 
                     Vector2 projPos = pos + ZombieGfx.Rotate(0.25f * scale * scaleAdd * Vector2.UnitX, theta);
                     Vector2 offset = ZombieGfx.Rotate(scale * scaleAdd * Vector2.UnitX, theta);
@@ -480,14 +480,14 @@ namespace Zombiez
                     if (ZombieType.Ender == zombieList[i].ZombieType)
                     {
                         bossPresent = true;
-                        glow.minColor = new Color((byte)255, (byte)191, (byte)127);
-                        glow.maxColor = new Color((byte)255, (byte)255, (byte)191);
+                        glow.minColor = new Color(255, 191, 127);
+                        glow.maxColor = new Color(255, 255, 191);
                     }
                     else if (ZombieType.Knight == zombieList[i].ZombieType)
                     {
                         bossPresent = true;
-                        glow.minColor = new Color((byte)127, (byte)32, (byte)255);
-                        glow.maxColor = new Color((byte)255, (byte)127, (byte)255);
+                        glow.minColor = new Color(127, 32, 255);
+                        glow.maxColor = new Color(255, 127, 255);
                     }
 
                     if (bossPresent)
@@ -565,7 +565,7 @@ namespace Zombiez
             Vector2 knightCorner = knight.body.pos;
             float diameter = 3.0f * knight.body.rad;
 
-            shadowGraphics.AddBox(knightCorner, new Vector2(diameter, 0.0f), new Vector2(0.0f, diameter), Vector2.Zero, 0.5f, new Color((byte)0, (byte)0, (byte)0, (byte)255));
+            shadowGraphics.AddBox(knightCorner, new Vector2(diameter, 0.0f), new Vector2(0.0f, diameter), Vector2.Zero, 0.5f, new Color(0, 0, 0, 255));
             shadowGraphics.Draw(device, simpleFx, shadowTex);
             shadowGraphics.Reset();
 

@@ -131,7 +131,7 @@ namespace Zombiez
         private Vector2 GetPillarSpoke(int i)
         {
             // Pillar 0 points toward -Y, and the rest follow at 36° steps.
-            float t = ((float)i / (float)Crypt.kPillarCount) * 2 * (float)Math.PI;
+            float t = ((float)i / Crypt.kPillarCount) * 2 * (float)Math.PI;
             return new Vector2((float)Math.Sin(t), -(float)Math.Cos(t));
         }
 

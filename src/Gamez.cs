@@ -497,7 +497,7 @@ namespace Zombiez {
             float s = 0.6f * (1-0.15f*painTicker) * rad;    // Scale
 
             // Swing progress, 0 to 1
-            float tax = (float)swingDelay / 60.0f;
+            float tax = swingDelay / 60.0f;
             tax = MathHelper.Max(tax, 0);
             tax = MathHelper.SmoothStep(1.0f, 0.0f, tax);
             

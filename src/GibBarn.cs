@@ -42,10 +42,10 @@ namespace Zombiez
             float rotVel) {
 
             this.type = type;
-            this.p = new Vector2(p.X, p.Y);
-            this.u = new Vector2(u.X, u.Y);
-            this.v = new Vector2(v.X, v.Y);
-            this.offset = new Vector2(offset.X, offset.Y);
+            this.p = p;
+            this.u = u;
+            this.v = v;
+            this.offset = offset;
             this.z = z;
             // The color is darkened 40% toward black.
             this.color = Color.Lerp(color, new Color(0, 0, 0, 255), 0.4f);
@@ -57,7 +57,7 @@ namespace Zombiez
             this.rot = 0;
             this.pain = 1f;
             // Lifetime is random in the range 4 to 12 seconds.
-            this.life = this.life = 4 + 8 * (float)s_rand.NextDouble();
+            this.life = 4 + 8 * (float)s_rand.NextDouble();
         }
 
         public bool IsDead() {

@@ -336,7 +336,7 @@ namespace Zombiez
             level ++;
             statPointsLeft++;
             prevExpToLevel = expToLevel;
-            expToLevel = (int)((float)Vars.knightExpMult * (float)expToLevel) + 100;
+            expToLevel = (int)(Vars.knightExpMult * expToLevel) + 100;
             if (soundPause <= 0)
                 soundBank.PlayCue("knight_intang");
             Release(9, 1);
@@ -350,12 +350,12 @@ namespace Zombiez
 
         // Below 30% health, limitBreak doubles the damage of sword swings. The heartbeat cue plays
         // only when limitBreak is entered, but "silence" plays on every frame above the threshold.
-        if ((float)health / (float)maxHealth <= 0.3f)
+        if (health / maxHealth <= 0.3f)
         {
             if (!limitBreak)
                 soundBank.PlayCue("heartbeat");
             tintCount = 1.0f;
-            gfx.tintColor = new Color((byte)255, (byte)0, (byte)0, (byte)144);
+            gfx.tintColor = new Color(255, 0, 0, 144);
             limitBreak = true;
         }
         else
@@ -413,7 +413,7 @@ namespace Zombiez
         // The power meter regenerates only while it is below 100. Gains from hits and kills are
         // never capped, so it can go past 100.
         if (cardPower < 100)
-            cardPower += (dt) * 3f * (((float)charisma * Vars.aetherRegenMult) + 1);
+            cardPower += dt * 3f * (charisma * Vars.aetherRegenMult + 1);
 
         soundPause = Math.Max(soundPause - dt, 0);
 
@@ -501,7 +501,7 @@ namespace Zombiez
                 dunkRingRad += dt * 35 * body.rad * skillRelease[1];
                 dunkRingWidth -= dt * 0.5f * body.rad;
 
-                mistBarn.PushGrid(body.pos, dunkRingRad, Vector2.Zero, 0.025f * ((float)charisma * (float)Vars.smiteDamageAetherMult + (float)Vars.smiteDamageRarityMult * (float)skillRelease[1]));
+                mistBarn.PushGrid(body.pos, dunkRingRad, Vector2.Zero, 0.025f * (charisma * Vars.smiteDamageAetherMult + Vars.smiteDamageRarityMult * skillRelease[1]));
                 for (int i = 0; i < zombieList.Length; i++)
                 {
                     if (zombieList[i].isAlive())
@@ -515,10 +515,10 @@ namespace Zombiez
                         // several frames.
                         if (len1 - sumRad1 < 0.0 && zombieList[i].lastDunk < timesDunked)
                         {
-                            float d = random.Next((int)((float)charisma * Vars.smiteDamageAetherMult + (float)Vars.smiteDamageRarityMult * skillRelease[1]), (int)((float)charisma * Vars.smiteDamageAetherMult * 1.5f + (float)Vars.smiteDamageRarityMult * 1.5f * skillRelease[1]));
+                            float d = random.Next((int)(charisma * Vars.smiteDamageAetherMult + Vars.smiteDamageRarityMult * skillRelease[1]), (int)(charisma * Vars.smiteDamageAetherMult * 1.5f + Vars.smiteDamageRarityMult * 1.5f * skillRelease[1]));
                             DoDamage(zombieList[i], d, body.pos, soundList, particleBarn, soundBank);
                             RunStats.Current.smiteDamage += d;
-                            zombieList[i].setStunCount(2 + (int)(charisma / 4) + skillRelease[1] * 5);
+                            zombieList[i].setStunCount(2 + charisma / 4 + skillRelease[1] * 5);
                             zombieList[i].lastDunk = timesDunked;
                             if (zombieList[i].Health <= 0)
                             {
@@ -577,7 +577,7 @@ namespace Zombiez
                         if (len1 - sumRad1 < 0.0)
                         {
                             cardPower += Vars.dashRegen;
-                            float d = random.Next((int)((float)charisma * Vars.dashDamageAetherMult + (float)Vars.dashDamageRarityMult * skillRelease[2]), (int)((float)charisma * Vars.dashDamageAetherMult * 2.0f + (float)Vars.dashDamageRarityMult * 2.0f * skillRelease[2]));
+                            float d = random.Next((int)(charisma * Vars.dashDamageAetherMult + Vars.dashDamageRarityMult * skillRelease[2]), (int)(charisma * Vars.dashDamageAetherMult * 2.0f + Vars.dashDamageRarityMult * 2.0f * skillRelease[2]));
                             DoDamage(zombieList[i], d, body.pos, soundList, particleBarn, soundBank);
                             RunStats.Current.dashDamage += d;
                             if (zombieList[i].Health <= 0)
@@ -639,16 +639,16 @@ namespace Zombiez
                 // The modulo produces 0 or 1, with a slower period at higher counts, and that
                 // value drives the Lerp.
                 if (swordCount < 3)
-                    gfx.swordColor = Color.Lerp(new Color(0.9f, 0.9f, 0.9f), Color.Red, MathHelper.Clamp((float)(int)((float)(int)(swordCount * 20.0f) % Math.Max(1 + (int)((float)swordCount - 0.25f), 2)), 0.0f, 1.0f));
+                    gfx.swordColor = Color.Lerp(new Color(0.9f, 0.9f, 0.9f), Color.Red, MathHelper.Clamp((int)(swordCount * 20.0f) % Math.Max(1 + (int)(swordCount - 0.25f), 2), 0.0f, 1.0f));
                 else
                     gfx.swordColor = Color.Red;
-                gfx.swordLength = (float)9 * (float)skillRelease[3];
-                gfx.swordWidth = (float)1 * (float)skillRelease[3];
+                gfx.swordLength = 9.0f * skillRelease[3];
+                gfx.swordWidth = skillRelease[3];
                 // These base values are only copied into swingSpeed when refreshStats runs. So a
                 // change in swing speed waits for the next stat setter, while swingRange takes
                 // effect right away.
-                swingRange = baseSwingRange*1.75 * (float)skillRelease[3];
-                baseSwingSpeed = 115 * (float)skillRelease[3];
+                swingRange = baseSwingRange*1.75 * skillRelease[3];
+                baseSwingSpeed = 115 * skillRelease[3];
             }
             else
             {
@@ -670,8 +670,8 @@ namespace Zombiez
                 shotVec = new Vector2(mouseStateCurrent.X, mouseStateCurrent.Y);
                 float shotSpeed = 6;
                 shotRingRad = 30*skillRelease[4];
-                float minDamage = (float)charisma * Vars.beamDamageAetherMult + (float)Vars.beamDamageRarityMult * skillRelease[4];
-                float maxDamage = (float)charisma * 2 * Vars.beamDamageAetherMult + (float)Vars.beamDamageRarityMult * 2.0f * skillRelease[4];
+                float minDamage = charisma * Vars.beamDamageAetherMult + Vars.beamDamageRarityMult * skillRelease[4];
+                float maxDamage = charisma * 2 * Vars.beamDamageAetherMult + Vars.beamDamageRarityMult * 2.0f * skillRelease[4];
 
                 // Beams take the first free slot out of kMaxMissiles. When all 16 are in flight
                 // the cast is silently dropped, but the sound still plays.
@@ -884,7 +884,7 @@ namespace Zombiez
                 return;
             // Resistance is subtracted before the damage lands, but every hit still deals at least
             // 0.25. For example, strength 1 with a multiplier of 1 turns 5 damage into 4.25.
-            float actualAmount = Math.Max(0.25f,amount - ((float)strength*Vars.strengthResistMult - 0.25f));
+            float actualAmount = Math.Max(0.25f,amount - (strength*Vars.strengthResistMult - 0.25f));
             damage = actualAmount;
             damageCount = 2;
             RunStats.Current.damageTaken += damage;
@@ -922,12 +922,12 @@ namespace Zombiez
         public void refreshStats()
         {
             maxHealth = baseMaxHealth;
-            hitPower = baseHitPower + (float)strength * Vars.strengthDamageMult;
+            hitPower = baseHitPower + strength * Vars.strengthDamageMult;
              if(swordCount > 0)
         swingSpeed = baseSwingSpeed;
              else
-                 swingSpeed = baseSwingSpeed + (float)strength * Vars.strengthSwingSpeedMult;
-            speed = baseSpeed + (float)devotion * Vars.devotionKnightSpeedMult;
+                 swingSpeed = baseSwingSpeed + strength * Vars.strengthSwingSpeedMult;
+            speed = baseSpeed + devotion * Vars.devotionKnightSpeedMult;
         }
 
         public bool ClickPause
@@ -958,7 +958,7 @@ namespace Zombiez
         {
             // This is the number of seconds to regenerate 100 power from zero, from the same rate
             // that Update applies.
-            get { return 100f/ (3f * ((float)charisma * Vars.aetherRegenMult + 1)); }
+            get { return 100f/ (3f * (charisma * Vars.aetherRegenMult + 1)); }
         }
 
         public float Speed
@@ -974,7 +974,7 @@ namespace Zombiez
 
         public float Resistance
         {
-            get { return (float)strength * Vars.strengthResistMult - 0.25f; }
+            get { return strength * Vars.strengthResistMult - 0.25f; }
         }
 
         public int Deaths

@@ -187,7 +187,7 @@ namespace Zombiez
 				int height = spriteBatch.GraphicsDevice.Viewport.Height;
 				spriteBatch.Draw(vignette,
 								 new Microsoft.Xna.Framework.Rectangle(0, 0, width, height),
-								 new Color((byte) 255, (byte) 255, (byte) 255, (byte) random.Next(128, 160)));
+								 new Color(255, 255, 255, random.Next(128, 160)));
 			}
 
 			spriteBatch.End();
@@ -520,8 +520,8 @@ namespace Zombiez
 			}
 
 			Color titleColor = new Color(211, 39, 39);
-			DrawHorizontallyCenteredString("Knight", 270.0f + titleIntroX * -(float) 270.0f, 0.9f, new Color(titleColor, titleIntroScale), false);
-			DrawHorizontallyCenteredString("Of the Living Dead", 400.0f + titleIntroX * -(float) 270.0f, 0.34f, new Color(1.0f, 1.0f, 1.0f, subtitleIntroAlpha), false);
+			DrawHorizontallyCenteredString("Knight", 270.0f + titleIntroX * -270.0f, 0.9f, new Color(titleColor, titleIntroScale), false);
+			DrawHorizontallyCenteredString("Of the Living Dead", 400.0f + titleIntroX * -270.0f, 0.34f, new Color(1.0f, 1.0f, 1.0f, subtitleIntroAlpha), false);
 
 			Color uiColor = new Color(Color.White, uiAlpha);
 			// The two lists trade places. When one sits at y 645 the other is 300 px lower, off
@@ -646,7 +646,7 @@ namespace Zombiez
 			// The oversized rectangle covers the whole viewport whatever its size.
 			spriteBatch.Draw(white,
 							 new Microsoft.Xna.Framework.Rectangle(-1000, -1000, 10000, 10000),
-							 new Color((byte) 0, (byte) 0, (byte) 0, (byte) 128));
+							 new Color(0, 0, 0, 128));
 
 			DrawHorizontallyCenteredString("Paused", 280.0f, 0.9f, Color.White, true);
 
@@ -681,8 +681,8 @@ namespace Zombiez
 			string[] line = new string[] { "Sanctified this", "unholy land", "in" };
 
 			string minsec = string.Format("{0}:{1:00}.{2:00}",
-										  (int) ((float) time / 60.0f),
-										  (int) ((float) time % 60.0f),
+										  (int) (time / 60.0f),
+										  (int) (time % 60.0f),
 										  (int) (100.0f * (time - (int) time)));
 
 			DrawHorizontallyCenteredString(knight, 15.0f, 0.425f, barColor, false);
@@ -700,7 +700,7 @@ namespace Zombiez
 
 			spriteBatch.Draw(white,
 							 new Microsoft.Xna.Framework.Rectangle(70, 635, width - 140, 80),
-							 new Color((byte) 0, (byte) 0, (byte) 0, (byte) 127));
+							 new Color(0, 0, 0, 127));
 			DrawHorizontallyCenteredString(nameInput.name, 635.0f, 0.435f, barColor, false);
 			DrawHorizontallyCenteredString("Visit www.scoreboard.example for more stats", 730.0f, 0.445f, barColor, true);
 

@@ -30,8 +30,6 @@ namespace Zombiez
             XmlTextReader reader = null;
             try
             {
-                XmlDocument xmlDoc = new XmlDocument();
-
                 reader = new XmlTextReader(filename);
                 // A null resolver stops the reader from fetching external entities or DTDs named
                 // in the file.

@@ -43,7 +43,7 @@ namespace Zombiez
         public void Update(float dt) {
             // small lie here necessary to prevent the particle check from failing, in most cases we would keep
             // all particles positive, but we actually want to make sure they stop at kMinZ
-            dt = (float)Math.Min(dt, kMinZ);
+            dt = Math.Min(dt, kMinZ);
 
             for (int i = 0; i < kMaxParticles; ++i) {
                 if ((particles[i].pos.Z <= kMinZ)) {

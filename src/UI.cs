@@ -487,8 +487,7 @@ namespace Zombiez
                     if ((this.mouseStateCurrent.LeftButton == ButtonState.Pressed && this.mouseStatePrevious.LeftButton == ButtonState.Released))
                     {
                         Rectangle rect = this.buttonList[i].Rectangle;
-                        Point point = new Point(pos.X, pos.Y);
-                        if (rect.Contains(point))
+                        if (rect.Contains(pos))
                         {
                             ButtonActionState state = this.buttonList[i].GetState();
                             switch (state)
@@ -639,9 +638,9 @@ namespace Zombiez
             // DrawInGameHud.
             this.health = k.getHealth() / k.getMaxHealth();
             this.xpNum = k.TotalExp;
-            this.healthNum = (float)k.getHealth();
+            this.healthNum = k.getHealth();
             this.xpNextNum = k.ExpToLevel;
-            this.healthMaxNum = (float)k.getMaxHealth();
+            this.healthMaxNum = k.getMaxHealth();
             this.knightPos = k.body.pos;
             this.enderDeployed = k.EnderDeployed;
             this.damage = k.Damage;

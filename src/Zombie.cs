@@ -268,7 +268,7 @@ namespace Zombiez
             expValue = Vars.bruiserExp;
             hitPower = Vars.bruiserDamage;
             type = ZombieType.Ender;
-            subtype = Zombiez.ZombieType.Spitter;
+            subtype = ZombieType.Spitter;
             name = "Acidic Ender";
 		}
 
@@ -293,7 +293,7 @@ namespace Zombiez
             expValue = Vars.titanExp;
             hitPower = Vars.titanDamage;
             type = ZombieType.Ender;
-            subtype = Zombiez.ZombieType.Titan;
+            subtype = ZombieType.Titan;
             name = "Titan Ender";
         }
 
@@ -318,7 +318,7 @@ namespace Zombiez
 			expValue = 5 + level * 5;
 			hitPower = 1 + level;
 			type = ZombieType.Ender;
-            subtype = Zombiez.ZombieType.Creep;
+            subtype = ZombieType.Creep;
             name = "Zombie Ender";
 		}
 
@@ -745,12 +745,12 @@ namespace Zombiez
 		public void updateEnder(float dt, Knight k, ParticleBarn particleBarn, SoundBank soundBank, Zombie[] zombieList) 
 		{
             // Handle subtypes
-            if (subtype == Zombiez.ZombieType.Spitter)
+            if (subtype == ZombieType.Spitter)
             {
                 updateSpitter(dt, k, particleBarn, soundBank, zombieList);
                 return;
             } 
-            else if (subtype == Zombiez.ZombieType.Titan || subtype == Zombiez.ZombieType.Creep)
+            else if (subtype == ZombieType.Titan || subtype == ZombieType.Creep)
             {
                 updateCreep(dt, k, particleBarn, soundBank, zombieList);
                 return;
@@ -827,8 +827,8 @@ namespace Zombiez
                         {
                             direction = 1;
                         }
-                        SpawnParticles(particleBarn, 1, 1, new Vector2((float)(int)(zombieMissiles[i].Position.X + zombieMissiles[i].Radius * Math.Cos(angle)), 
-                                                                    (float)(int)(zombieMissiles[i].Position.Y + (direction * (zombieMissiles[i].Radius * Math.Sin(angle))))), 
+                        SpawnParticles(particleBarn, 1, 1, new Vector2((int)(zombieMissiles[i].Position.X + zombieMissiles[i].Radius * Math.Cos(angle)), 
+                                                                    (int)(zombieMissiles[i].Position.Y + (direction * (zombieMissiles[i].Radius * Math.Sin(angle))))), 
                                     ZombieGfx.RandomizeColor(random, Color.Purple, 50));
                     }
 
@@ -1113,8 +1113,8 @@ namespace Zombiez
                                 // Splash animation happens during drawing, growing the ring and
                                 // thinning it each frame. Its speed therefore follows the frame
                                 // rate rather than dt.
-                                zombieMissiles[i].Radius += 35f / 60f * (float)body.rad;
-                                zombieMissiles[i].Width -= 0.5f / 60f * (float)body.rad;
+                                zombieMissiles[i].Radius += 35f / 60f * body.rad;
+                                zombieMissiles[i].Width -= 0.5f / 60f * body.rad;
                                 ringWidth = zombieMissiles[i].Width;
                             }
 
@@ -1141,8 +1141,8 @@ namespace Zombiez
                             }
                             else
                             {
-                                zombieMissiles[i].Radius += 35f / 60f * (float)body.rad;
-                                zombieMissiles[i].Width -= 0.5f / 60f * (float)body.rad;
+                                zombieMissiles[i].Radius += 35f / 60f * body.rad;
+                                zombieMissiles[i].Width -= 0.5f / 60f * body.rad;
                                 ringWidth = zombieMissiles[i].Width;
                             }
                             zGraphics.AddRing(zombieMissiles[i].Position, 10, zombieMissiles[i].Radius, ringWidth, Color.Purple);
@@ -1267,14 +1267,14 @@ namespace Zombiez
 		/// </summary>
 		public Vector2 SetToEdge(Vector2 vec) {
 			Vector2 v = new Vector2(
-				(vec.X - worldMinX) / (float)(worldMaxX - worldMinX) - 0.5f,
-				(vec.Y - worldMinY) / (float)(worldMaxY - worldMinY) - 0.5f);
+				(vec.X - worldMinX) / (worldMaxX - worldMinX) - 0.5f,
+				(vec.Y - worldMinY) / (worldMaxY - worldMinY) - 0.5f);
 			if (v.LengthSquared() < 1.0e-14f)
 				v = Vector2.UnitX;
 			v = v / (2 * Math.Max(Math.Abs(v.X), Math.Abs(v.Y)));
 			return new Vector2(
-				(v.X + 0.5f) * (float)(worldMaxX - worldMinX) + worldMinX,
-				(v.Y + 0.5f) * (float)(worldMaxY - worldMinY) + worldMinY);
+				(v.X + 0.5f) * (worldMaxX - worldMinX) + worldMinX,
+				(v.Y + 0.5f) * (worldMaxY - worldMinY) + worldMinY);
 		}
 
 		public bool InBounds() {

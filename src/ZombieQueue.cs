@@ -193,7 +193,7 @@ namespace Zombiez
                     index = i;
                 }
             }
-            if (index >= 0 && max > 1 * zGraphics.worldMax.Y)
+            if (index >= 0 && max > zGraphics.worldMax.Y)
             {
                 Zombie zombie = zombies[index];
                 zombies[index] = null;
@@ -440,7 +440,7 @@ namespace Zombiez
                     
                     // Only the first 75% of slots, 192 of 256, become Exploder. The rest keep the
                     // Warrior entries from wave 4.
-                    for (int i = 0; i < (int)((float)zTypes.Length*0.75); i++)
+                    for (int i = 0; i < (int)(zTypes.Length*0.75); i++)
                     {
                         zTypes[i] = ZombieType.Exploder;
                     }
