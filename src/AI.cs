@@ -12,26 +12,26 @@ namespace Zombiez
         /// </summary>
         public static Vector2 PredictCollision(Vector2 targetPos, Vector2 targetOldPos, Vector2 sourcePos, float sourceSpeed)
         {
-            float tryV = sourceSpeed;
-            Vector2 dirV = targetPos - targetOldPos;
-            float dirVLength = dirV.Length();
+            float speed = sourceSpeed;
+            Vector2 targetVel = targetPos - targetOldPos;
+            float targetSpeed = targetVel.Length();
 
             // Keeps the projectile strictly faster than the target so a, the squared-time
             // coefficient, stays negative and nonzero.
-            if (tryV < dirVLength + 0.001f) tryV = dirVLength + 0.001f;
+            if (speed < targetSpeed + 0.001f) speed = targetSpeed + 0.001f;
 
-            float dirVX = dirV.X;
-            float dirVY = dirV.Y;
-            float otbX = targetPos.X;
-            float otbY = targetPos.Y;
-            float otaX = sourcePos.X;
-            float otaY = sourcePos.Y;
+            float targetVelX = targetVel.X;
+            float targetVelY = targetVel.Y;
+            float targetX = targetPos.X;
+            float targetY = targetPos.Y;
+            float sourceX = sourcePos.X;
+            float sourceY = sourcePos.Y;
             // Solves |d + v t|^2 = (speed t)^2 for t, where d is the target offset from the
             // source.
-            float a = dirVX * dirVX + dirVY * dirVY - tryV * tryV;
-            float b = 2 * dirVX * (otbX - otaX) + 2 * dirVY * (otbY - otaY);
-            float c = otbX * otbX + otaX * otaX - 2 * otbX * otaX + otbY * otbY +
-                      otaY * otaY - 2 * otbY * otaY;
+            float a = targetVelX * targetVelX + targetVelY * targetVelY - speed * speed;
+            float b = 2 * targetVelX * (targetX - sourceX) + 2 * targetVelY * (targetY - sourceY);
+            float c = targetX * targetX + sourceX * sourceX - 2 * targetX * sourceX + targetY * targetY +
+                      sourceY * sourceY - 2 * targetY * sourceY;
 
             float disc = b * b - 4 * a * c;
             float p = 0;
@@ -46,7 +46,7 @@ namespace Zombiez
             }
 
             // With no real root, p stays 0 and the target's current position is returned.
-            return targetPos + p * dirV;
+            return targetPos + p * targetVel;
         }
     }
 }

@@ -134,10 +134,10 @@ namespace Zombiez
 	        // Raised-cosine envelope of the attack ticker: zero at 1 and at 0 and full strength at
 	        // 0.5, so the lunge starts and ends at rest. With attackTicker 0.75, cos(1.5π) is 0
 	        // and the envelope is 0.5.
-	        float smoothDt = 1.0f - 0.5f * (1.0f + (float)Math.Cos(2.0f * Math.PI * attackTicker));
+	        float envelope = 1.0f - 0.5f * (1.0f + (float)Math.Cos(2.0f * Math.PI * attackTicker));
 
 	        // This gives the head a bobble before and after the attack.
-	        Vector2 b = smoothDt*Rotate(attackBasis, 2.0f*(float)Math.PI*attackDirection*attackTicker);
+	        Vector2 b = envelope*Rotate(attackBasis, 2.0f*(float)Math.PI*attackDirection*attackTicker);
 
 	        // Fixed rotation of the lunge offset by a quarter turn against the attack side, used
 	        // only to push the body sideways.

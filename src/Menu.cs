@@ -107,8 +107,8 @@ namespace Zombiez
 		private PauseSelection pauseSelection = PauseSelection.Resume;
 		private bool pauseDown = true;
 		private bool pauseUp = true;
-		private RankFuture pauseRankFuture = null;
-		private float pauseRankOpacity = 0.0f;
+		private RankFuture scoreRankFuture = null;
+		private float scoreRankOpacity = 0.0f;
 
 		private System.Random random = new System.Random();
 
@@ -438,10 +438,10 @@ namespace Zombiez
 
 			// The rank request is created once per visit to the score screen, using the time in
 			// whole milliseconds. For example, 83.456 s becomes 83456.
-			if (null == pauseRankFuture) {
-				pauseRankFuture = new RankFuture((int) (1000 * time));
-			} else if (pauseRankFuture.Ready) {
-				pauseRankOpacity = MathHelper.Clamp(pauseRankOpacity += 6 * dt, 0.0f, 1.0f);
+			if (null == scoreRankFuture) {
+				scoreRankFuture = new RankFuture((int) (1000 * time));
+			} else if (scoreRankFuture.Ready) {
+				scoreRankOpacity = MathHelper.Clamp(scoreRankOpacity += 6 * dt, 0.0f, 1.0f);
 			}
 
 			// Enter is level-triggered here, so Enter must not still be held down when this screen
@@ -455,8 +455,8 @@ namespace Zombiez
 				options.playerName = name;
 				options.Save("Options.xml");
 
-				pauseRankFuture = null;
-				pauseRankOpacity = 0.0f;
+				scoreRankFuture = null;
+				scoreRankOpacity = 0.0f;
 				submitScore = true;
 				// New empty score objects make the main menu fetch fresh lists that include this
 				// run. Resetting fetchTicker brings back the silent-wait period.
@@ -692,9 +692,9 @@ namespace Zombiez
 			DrawHorizontallyCenteredString(minsec, 260.0f, 0.6f, barColor, false);
 			// Rank is only read after the rank request reports Ready. Opacity stays at 0 until
 			// then.
-			if (pauseRankOpacity > 0.0f) {
-				DrawHorizontallyCenteredString("Rank", 385.0f, 0.35f, new Color(Color.White, pauseRankOpacity), false);
-				DrawHorizontallyCenteredString(pauseRankFuture.Rank.ToString(), 440.0f, 0.6f, new Color(barColor, pauseRankOpacity), false);
+			if (scoreRankOpacity > 0.0f) {
+				DrawHorizontallyCenteredString("Rank", 385.0f, 0.35f, new Color(Color.White, scoreRankOpacity), false);
+				DrawHorizontallyCenteredString(scoreRankFuture.Rank.ToString(), 440.0f, 0.6f, new Color(barColor, scoreRankOpacity), false);
 			}
 			DrawHorizontallyCenteredString("Name", 570.0f, 0.35f, Color.White, false);
 

@@ -271,7 +271,7 @@ namespace Zombiez.Tests
                     zombie.setAlive(false, game.Battlefield.soundBank);
             });
             Assert.True(game.FramesUntil(() => game.Menu.mode == MenuMode.Score, 400));
-            Assert.True(game.FramesUntil(() => GameFixture.Get<RankFuture>(game.Menu, "pauseRankFuture").Ready, 400));
+            Assert.True(game.FramesUntil(() => GameFixture.Get<RankFuture>(game.Menu, "scoreRankFuture").Ready, 400));
 
             game.Invoke(() => game.Menu.name = "");
             foreach (Keys key in new[] { Keys.B, Keys.O, Keys.R, Keys.S })
