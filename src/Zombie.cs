@@ -275,7 +275,7 @@ namespace Zombiez
 		public void setTitan(int level){
             body.rad = 21.0f;
             body.mass = 25.0f;
-            knockback = zFacingThreshold;
+            knockback = 0.25f;
 
 			gfx.headColor = ZombieGfx.RandomizeColor(random, new Color(255, 156, 0), 25);
 			gfx.bodyColor = ZombieGfx.RandomizeColor(random, Color.Gold, 25);
@@ -311,7 +311,7 @@ namespace Zombiez
 			// wave 3 gives 900.
 			health = (float) Math.Pow(level, Vars.enderHealthMult)*100;
 			maxHealth = health;
-			swingSpeed = 60.0f + (float)level * 1.2f;
+			swingSpeed = 60.0f + level * 1.2f;
 			speed = Vars.enderSpeed + (float)(random.NextDouble() * 0.01);
 			prediction = MathHelper.Lerp(0.0f, 0.5f, (float)random.NextDouble());
 			swingRange = 15.0f;
